@@ -1,0 +1,37 @@
+using System.Linq;
+using Zebra.Sdk.Comm.Internal;
+
+namespace Zebra.Sdk.Comm
+{
+    /// <summary> 
+    /// A BluetoothConnection that doesn't require encryption.
+    /// </summary>
+    public class BluetoothConnectionInsecure : BluetoothConnection
+    {
+        /// <summary>
+        /// Connection-string parsing in the base constructor builds the secure connector. The
+        /// insecure connector is used only by the MAC-address constructors.
+        /// </summary>
+        protected BluetoothConnectionInsecure(ConnectionInfo connectionInfo) : base(connectionInfo)
+        { }
+
+        /// <summary>
+        /// Create a connection to a given Bluetooth printer using the default times to wait for data to read.
+        /// </summary>
+        /// <param name="macAddress">MAC address of printer in form 00:22:58:00:15:8A</param>
+        public BluetoothConnectionInsecure(string macAddress) : this(macAddress, DEFAULT_MAX_TIMEOUT_FOR_READ, DEFAULT_TIME_TO_WAIT_FOR_MORE_DATA)
+        {
+
+        }
+
+        /// <summary> 
+        /// Create a connection to a specified Bluetooth printer that doesn't require encryption.
+        /// </summary>
+        /// <param name="macAddress">MAC address of printer in form 00:22:58:00:15:8A</param>
+        /// <param name="maxTimeoutForRead">Time to wait from when the read is started until a -1 is returned if no data is present</param>
+        /// <param name="timeToWaitForMoreData">Time to wait between peeks to see if there is more data</param>
+        public BluetoothConnectionInsecure(string macAddress, int maxTimeoutForRead, int timeToWaitForMoreData) : base(new BluetoothInsecureZebraConnectorImpl(new BluetoothHelper().FormatMacAddress(macAddress), ConnectionChannel.PRINTING_CHANNEL), new BluetoothHelper().FormatMacAddress(macAddress), maxTimeoutForRead, timeToWaitForMoreData)
+        {
+        }
+    }
+}

@@ -14,6 +14,11 @@ namespace Zebra.Sdk.Comm
 
         }
 
+        static ConnectionBuilder()
+        {
+            InitializeClasses();
+        }
+
         /// <summary>
         /// Types are registered in this order; Bluetooth types are added only on Windows 10.
         /// </summary>

@@ -86,7 +86,7 @@ namespace Zebra.Sdk.Comm
 
         internal virtual List<DiscoveredPrinter> GetZebraUsbPrinters()
         {
-            return UsbDiscoverer.GetZebraUsbPrinters().ToList();
+            return UsbDiscoverer.GetZebraUsbPrinters().ToList<DiscoveredPrinter>();
         }
 
         public override void Open()

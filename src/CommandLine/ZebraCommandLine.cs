@@ -14,6 +14,8 @@ namespace Zebra.Sdk.CommandLine
         private static readonly List<Command> COMMANDS = new List<Command>
         {
             new HelpCommand(),
+            new SendDataCommand(),
+            new SendJSONCommand(),
         };
 
         public static int Main(string[] args)

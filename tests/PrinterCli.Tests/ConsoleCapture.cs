@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using Zebra.Sdk.CommandLine;
 
@@ -18,6 +19,27 @@ namespace PrinterCli.Tests
         public static ConsoleCapture Run(params string[] args)
         {
             return RunWithInput(null, args);
+        }
+
+        /// <summary>
+        /// Runs the built program under Mono with the input on its standard input, for the jobs that
+        /// read the process's own standard input; returns its exit code.
+        /// </summary>
+        public static int RunProgram(string input, params string[] args)
+        {
+            string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "PrinterCli.exe");
+            ProcessStartInfo start = new ProcessStartInfo("mono", "\"" + exe + "\" " + string.Join(" ", args))
+            {
+                UseShellExecute = false,
+                RedirectStandardInput = true,
+            };
+            using (Process process = Process.Start(start))
+            {
+                process.StandardInput.Write(input);
+                process.StandardInput.Close();
+                process.WaitForExit();
+                return process.ExitCode;
+            }
         }
 
         public static ConsoleCapture RunWithInput(string input, params string[] args)

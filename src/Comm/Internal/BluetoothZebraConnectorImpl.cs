@@ -14,7 +14,7 @@ namespace Zebra.Sdk.Comm.Internal
         public BluetoothZebraConnectorImpl(string macAddress, ConnectionChannel channel)
         {
             this.macAddress = macAddress;
-            if (channel == ConnectionChannel.StatusChannel)
+            if (channel == ConnectionChannel.STATUS_CHANNEL)
             {
                 channelId = BluetoothUuids.STATUS_CHANNEL_ID;
             }

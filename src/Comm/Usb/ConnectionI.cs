@@ -1,0 +1,9 @@
+namespace Zebra.Sdk.Comm.Usb
+{
+    /// <summary>
+    /// Marks a connection to a printer over direct USB.
+    /// </summary>
+    public interface ConnectionI
+    {
+    }
+}

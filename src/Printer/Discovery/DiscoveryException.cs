@@ -1,0 +1,11 @@
+using System;
+
+namespace Zebra.Sdk.Printer.Discovery
+{
+    public class DiscoveryException : Exception
+    {
+        public DiscoveryException(string message) : base(message)
+        {
+        }
+    }
+}

@@ -1,0 +1,28 @@
+// Stand-in for the Windows Runtime API, for a machine with a Bluetooth radio that finds no device.
+using System.Runtime.CompilerServices;
+using System.Threading.Tasks;
+using Windows.Foundation;
+
+namespace System
+{
+    /// <summary>
+    /// Lets Windows Runtime operations be awaited and used as tasks.
+    /// </summary>
+    public static class WindowsRuntimeSystemExtensions
+    {
+        public static Task<TResult> AsTask<TResult>(this IAsyncOperation<TResult> source)
+        {
+            return ((CompletedOperation<TResult>)source).task;
+        }
+
+        public static TaskAwaiter<TResult> GetAwaiter<TResult>(this IAsyncOperation<TResult> source)
+        {
+            return source.AsTask().GetAwaiter();
+        }
+
+        public static Task AsTask(this IAsyncAction source)
+        {
+            return ((CompletedAction)source).task;
+        }
+    }
+}

@@ -138,6 +138,28 @@ namespace PrinterStandIn
             Stop();
         }
 
+        /// <summary>
+        /// What a restart of the printer looks like from outside: it closes every connection, stops
+        /// listening for the pause, then listens again on the same ports. The restart runs on its own
+        /// thread, so a command handler may call it; Restarted is raised once it listens again.
+        /// </summary>
+        public void Restart(int pauseMilliseconds)
+        {
+            WriteLog("restarting");
+            Stop();
+            new Thread(() =>
+            {
+                Thread.Sleep(pauseMilliseconds);
+                rawListener = Listen(RawPort, true);
+                statusListener = Listen(StatusPort, false);
+                WriteLog("restarted");
+                Restarted?.Invoke();
+            }) { IsBackground = true }.Start();
+        }
+
+        /// <summary>Raised when the printer listens again after a restart.</summary>
+        public event Action Restarted;
+
         /// <summary>Adds a line to the log and writes it out.</summary>
         private void WriteLog(string line)
         {
@@ -158,6 +180,7 @@ namespace PrinterStandIn
         private TcpListener Listen(int port, bool raw)
         {
             TcpListener listener = new TcpListener(listenAddress, port);
+            listener.Server.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
             listener.Start();
             new Thread(() => Accept(listener, raw)) { IsBackground = true }.Start();
             return listener;

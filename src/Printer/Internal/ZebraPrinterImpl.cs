@@ -1,3 +1,4 @@
+using System.IO;
 using Zebra.Sdk.Comm;
 
 namespace Zebra.Sdk.Printer.Internal
@@ -19,5 +20,19 @@ namespace Zebra.Sdk.Printer.Internal
         public PrinterLanguage PrinterControlLanguage { get; }
 
         public LinkOsInformation LinkOsInformation { get; }
+
+        public void DownloadTtfFont(Stream source, string pathOnPrinter)
+        {
+            MemoryStream command = new MemoryStream();
+            FontConverterZpl.SaveAsTtfPrinterFont(source, command, pathOnPrinter);
+            Connection.Write(command.ToArray());
+        }
+
+        public void DownloadTteFont(Stream source, string pathOnPrinter)
+        {
+            MemoryStream command = new MemoryStream();
+            FontConverterZpl.SaveAsTtePrinterFont(source, command, pathOnPrinter);
+            Connection.Write(command.ToArray());
+        }
     }
 }

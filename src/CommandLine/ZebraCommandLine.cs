@@ -17,6 +17,7 @@ namespace Zebra.Sdk.CommandLine
             new SendDataCommand(),
             new SendJSONCommand(),
             new ConvertFontCommand(),
+            new ConfigureWeblinkCommand(),
         };
 
         public static int Main(string[] args)

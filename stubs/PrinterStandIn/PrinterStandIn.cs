@@ -83,6 +83,7 @@ namespace PrinterStandIn
                 }
             }
             handlers.Sort((a, b) => b.Key.Length.CompareTo(a.Key.Length));
+            Restarted += ConnectWeblink;
         }
 
         /// <summary>The raw port it listens on (known after Start).</summary>

@@ -183,16 +183,8 @@ namespace Zebra.Sdk.CommandLine.Commands.Internal
             }
             else
             {
-                // Peek returns -1 at end of input, not 0, so this check catches only a leading NUL
-                // character.
-                if (Console.In.Peek() == 0)
-                {
-                    throw new IOException("No data to read from standard in.");
-                }
-                else
-                {
-                    inputSource = Console.OpenStandardInput();
-                }                
+                // Console.In is not peeked here: its buffer would take the bytes this stream must read.
+                inputSource = Console.OpenStandardInput();
             }
 
             return inputSource;

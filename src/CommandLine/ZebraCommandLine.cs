@@ -16,6 +16,8 @@ namespace Zebra.Sdk.CommandLine
             new HelpCommand(),
             new SendDataCommand(),
             new SendJSONCommand(),
+            new TemplateCommand(),
+            new PrintCommand(),
         };
 
         public static int Main(string[] args)

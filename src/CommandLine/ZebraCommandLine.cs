@@ -17,6 +17,8 @@ namespace Zebra.Sdk.CommandLine
             new SendDataCommand(),
             new SendJSONCommand(),
             new ConvertFontCommand(),
+            new TemplateCommand(),
+            new PrintCommand(),
         };
 
         public static int Main(string[] args)

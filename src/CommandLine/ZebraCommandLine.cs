@@ -19,6 +19,7 @@ namespace Zebra.Sdk.CommandLine
             new ConvertFontCommand(),
             new TemplateCommand(),
             new PrintCommand(),
+            new ConvertGraphicCommand(),
         };
 
         public static int Main(string[] args)

@@ -117,6 +117,7 @@ namespace PrinterStandIn
             RawPort = ((IPEndPoint)rawListener.LocalEndpoint).Port;
             StatusPort = ((IPEndPoint)statusListener.LocalEndpoint).Port;
             WriteLog($"listening on {listenAddress}, raw port {RawPort}, status port {StatusPort}, file store {StoreFolder}");
+            StartDiscovery();
         }
 
         /// <summary>Stops listening and closes every connection.</summary>
@@ -136,6 +137,7 @@ namespace PrinterStandIn
         public void Dispose()
         {
             Stop();
+            StopDiscovery();
         }
 
         /// <summary>

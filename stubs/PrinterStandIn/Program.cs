@@ -7,13 +7,13 @@ namespace PrinterStandIn
     public static class Program
     {
         /// <summary>
-        /// Starts the stand-in: --address 127.0.0.1 --raw 9100 --status 9200 --settings FILE --store FOLDER.
+        /// Starts the stand-in: --address 127.0.0.1 --raw 9100 --status 9200 --discovery 4201 --settings FILE --store FOLDER.
         /// It runs until killed (standard input is not read, as runs without one must keep it going).
         /// </summary>
         public static int Main(string[] args)
         {
             string address = "127.0.0.1", settings = null, store = null;
-            int raw = 9100, status = 9200;
+            int raw = 9100, status = 9200, discovery = 4201;
             for (int i = 0; i < args.Length; i += 2)
             {
                 string value = i + 1 < args.Length ? args[i + 1] : null;
@@ -22,14 +22,15 @@ namespace PrinterStandIn
                     case "--address": address = value; break;
                     case "--raw": raw = int.Parse(value); break;
                     case "--status": status = int.Parse(value); break;
+                    case "--discovery": discovery = int.Parse(value); break;
                     case "--settings": settings = value; break;
                     case "--store": store = value; break;
                     default:
-                        Console.Error.WriteLine("usage: PrinterStandIn [--address A] [--raw PORT] [--status PORT] [--settings FILE] [--store FOLDER]");
+                        Console.Error.WriteLine("usage: PrinterStandIn [--address A] [--raw PORT] [--status PORT] [--discovery PORT] [--settings FILE] [--store FOLDER]");
                         return 2;
                 }
             }
-            new PrinterStandIn(address, raw, status, settings, store).Start();
+            new PrinterStandIn(address, raw, status, discovery, settings, store).Start();
             Thread.Sleep(Timeout.Infinite);
             return 0;
         }

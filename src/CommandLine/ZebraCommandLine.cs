@@ -20,6 +20,7 @@ namespace Zebra.Sdk.CommandLine
             new TemplateCommand(),
             new PrintCommand(),
             new ConvertGraphicCommand(),
+            new DiscoverPrintersCommand(),
         };
 
         public static int Main(string[] args)

@@ -16,6 +16,10 @@ namespace Zebra.Sdk.CommandLine
             new HelpCommand(),
             new SendDataCommand(),
             new SendJSONCommand(),
+            new ListFilesCommand(),
+            new DeleteFileCommand(),
+            new StoreFileCommand(),
+            new GetObjectCommand(),
         };
 
         public static int Main(string[] args)

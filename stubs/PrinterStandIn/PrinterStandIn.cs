@@ -136,6 +136,7 @@ namespace PrinterStandIn
         public void Dispose()
         {
             Stop();
+            StopFtp();
         }
 
         /// <summary>

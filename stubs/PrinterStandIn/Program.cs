@@ -7,12 +7,13 @@ namespace PrinterStandIn
     public static class Program
     {
         /// <summary>
-        /// Starts the stand-in: --address 127.0.0.1 --raw 9100 --status 9200 --settings FILE --store FOLDER.
+        /// Starts the stand-in: --address 127.0.0.1 --raw 9100 --status 9200 --settings FILE --store FOLDER
+        /// --ftp-password PW (serves the file store over FTP on 127.0.0.1:21).
         /// It runs until killed (standard input is not read, as runs without one must keep it going).
         /// </summary>
         public static int Main(string[] args)
         {
-            string address = "127.0.0.1", settings = null, store = null;
+            string address = "127.0.0.1", settings = null, store = null, ftpPassword = null;
             int raw = 9100, status = 9200;
             for (int i = 0; i < args.Length; i += 2)
             {
@@ -24,12 +25,18 @@ namespace PrinterStandIn
                     case "--status": status = int.Parse(value); break;
                     case "--settings": settings = value; break;
                     case "--store": store = value; break;
+                    case "--ftp-password": ftpPassword = value; break;
                     default:
-                        Console.Error.WriteLine("usage: PrinterStandIn [--address A] [--raw PORT] [--status PORT] [--settings FILE] [--store FOLDER]");
+                        Console.Error.WriteLine("usage: PrinterStandIn [--address A] [--raw PORT] [--status PORT] [--settings FILE] [--store FOLDER] [--ftp-password PW]");
                         return 2;
                 }
             }
-            new PrinterStandIn(address, raw, status, settings, store).Start();
+            PrinterStandIn printer = new PrinterStandIn(address, raw, status, settings, store);
+            printer.Start();
+            if (ftpPassword != null)
+            {
+                printer.StartFtp(ftpPassword);
+            }
             Thread.Sleep(Timeout.Infinite);
             return 0;
         }

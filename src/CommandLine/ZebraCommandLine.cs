@@ -21,6 +21,10 @@ namespace Zebra.Sdk.CommandLine
             new PrintCommand(),
             new ConvertGraphicCommand(),
             new DiscoverPrintersCommand(),
+            new ListFilesCommand(),
+            new DeleteFileCommand(),
+            new StoreFileCommand(),
+            new GetObjectCommand(),
         };
 
         public static int Main(string[] args)

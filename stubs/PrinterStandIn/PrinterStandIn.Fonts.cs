@@ -41,15 +41,9 @@ namespace PrinterStandIn
             string name = (fields[0].Contains(":") ? fields[0] : "R:" + fields[0]).ToUpperInvariant() + "." + extension;
             byte[] contents = new byte[size];
             Buffer.BlockCopy(buffer, data, contents, 0, size);
-            StoreFont(name, contents);
+            StoreFile(name, contents);
             Note(client, $"stored {name}, {size} bytes");
             return data + size - start;
-        }
-
-        /// <summary>Keeps the printer file name in the store as a local file, its colon made an underscore.</summary>
-        private void StoreFont(string name, byte[] contents)
-        {
-            File.WriteAllBytes(Path.Combine(StoreFolder, name.Replace(':', '_')), contents);
         }
     }
 }

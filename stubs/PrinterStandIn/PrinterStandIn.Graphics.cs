@@ -44,15 +44,9 @@ namespace PrinterStandIn
             {
                 data[i] = Convert.ToByte(text.Substring(match.Length + 2 * i, 2), 16);
             }
-            File.WriteAllBytes(GraphicStorePath(name), data);
+            StoreFile(name, data);
             Note(client, $"stored {name}, {total} bytes, {match.Groups[3].Value} a row");
             return match.Length + 2 * total;
-        }
-
-        /// <summary>The local file of a printer file in the store: E:IMG.GRF is E_IMG.GRF.</summary>
-        private string GraphicStorePath(string name)
-        {
-            return Path.Combine(StoreFolder, name.Replace(':', '_'));
         }
     }
 }

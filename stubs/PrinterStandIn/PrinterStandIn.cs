@@ -138,6 +138,7 @@ namespace PrinterStandIn
         {
             Stop();
             StopDiscovery();
+            StopFtp();
         }
 
         /// <summary>

@@ -69,5 +69,13 @@ namespace Zebra.Sdk.Comm
         {
             get { return $"{address}:{port}"; }
         }
+
+        /// <summary>
+        /// Reconnects to the same address and port once the printer has restarted.
+        /// </summary>
+        public override ConnectionReestablisher GetConnectionReestablisher(long thresholdTime)
+        {
+            return new TcpConnectionReestablisher(this, thresholdTime);
+        }
     }
 }

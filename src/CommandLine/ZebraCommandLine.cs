@@ -16,6 +16,7 @@ namespace Zebra.Sdk.CommandLine
             new HelpCommand(),
             new SendDataCommand(),
             new SendJSONCommand(),
+            new FirmwareUpdateCommand(),
         };
 
         public static int Main(string[] args)

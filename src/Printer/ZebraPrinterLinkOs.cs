@@ -6,5 +6,11 @@ namespace Zebra.Sdk.Printer
     public interface ZebraPrinterLinkOs : ZebraPrinter
     {
         LinkOsInformation LinkOsInformation { get; }
+
+        /// <summary>
+        /// Sends the firmware file whatever version the printer has, then waits up to timeout
+        /// milliseconds (180000 when 0) for the printer to restart and come back online.
+        /// </summary>
+        void UpdateFirmwareUnconditionally(string firmwareFilePath, long timeout, FirmwareUpdateHandler handler);
     }
 }

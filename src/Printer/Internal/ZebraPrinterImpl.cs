@@ -1,3 +1,4 @@
+using System.IO;
 using Zebra.Sdk.Comm;
 
 namespace Zebra.Sdk.Printer.Internal
@@ -7,6 +8,9 @@ namespace Zebra.Sdk.Printer.Internal
     /// </summary>
     class ZebraPrinterImpl : ZebraPrinterLinkOs
     {
+        private const int FIRMWARE_PIECE_SIZE = 16 * 1024;
+        private const long DEFAULT_FIRMWARE_UPDATE_TIMEOUT = 180000;
+
         public ZebraPrinterImpl(Connection connection, PrinterLanguage language, LinkOsInformation linkOsInformation)
         {
             Connection = connection;
@@ -19,5 +23,30 @@ namespace Zebra.Sdk.Printer.Internal
         public PrinterLanguage PrinterControlLanguage { get; }
 
         public LinkOsInformation LinkOsInformation { get; }
+
+        /// <summary>
+        /// Sends the file in pieces, telling the handler the progress, then closes the connection
+        /// and waits through its reestablisher for the printer to come back.
+        /// </summary>
+        public void UpdateFirmwareUnconditionally(string firmwareFilePath, long timeout, FirmwareUpdateHandler handler)
+        {
+            using (FileStream firmware = File.OpenRead(firmwareFilePath))
+            {
+                long total = firmware.Length, written = 0;
+                byte[] piece = new byte[FIRMWARE_PIECE_SIZE];
+                int count;
+                while ((count = firmware.Read(piece, 0, piece.Length)) > 0)
+                {
+                    byte[] data = new byte[count];
+                    System.Buffer.BlockCopy(piece, 0, data, 0, count);
+                    Connection.Write(data);
+                    written += count;
+                    handler.ProgressUpdate(written, total);
+                }
+            }
+            handler.FirmwareDownloadComplete();
+            Connection.Close();
+            Connection.GetConnectionReestablisher(timeout == 0 ? DEFAULT_FIRMWARE_UPDATE_TIMEOUT : timeout).ReestablishConnection(handler);
+        }
     }
 }

@@ -18,5 +18,11 @@ namespace Zebra.Sdk.Printer
         /// Stores the TrueType font of source on the printer as a TTE named pathOnPrinter.
         /// </summary>
         void DownloadTteFont(Stream source, string pathOnPrinter);
+
+        /// <summary>
+        /// Sends the firmware file whatever version the printer has, then waits up to timeout
+        /// milliseconds (180000 when 0) for the printer to restart and come back online.
+        /// </summary>
+        void UpdateFirmwareUnconditionally(string firmwareFilePath, long timeout, FirmwareUpdateHandler handler);
     }
 }

@@ -98,6 +98,7 @@ namespace PrinterCli.Tests
                 ZebraPrinter plain = ZebraPrinterFactory.GetInstance(c);
                 Assert.Equal(PrinterLanguage.LINE_PRINT, plain.PrinterControlLanguage);
                 Assert.Null(ZebraPrinterFactory.CreateLinkOsPrinter(plain));
+                Assert.Throws<NotALinkOsPrinterException>(() => ZebraPrinterFactory.GetLinkOsPrinter(c));
             }
             finally
             {

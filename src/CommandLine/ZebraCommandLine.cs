@@ -16,6 +16,11 @@ namespace Zebra.Sdk.CommandLine
             new HelpCommand(),
             new SendDataCommand(),
             new SendJSONCommand(),
+            new StatusCommand(),
+            new SetClockCommand(),
+            new ResetCommand(),
+            new DefaultSettingsCommand(),
+            new ConfigLabelCommand(),
         };
 
         public static int Main(string[] args)

@@ -66,6 +66,7 @@ namespace PrinterStandIn
                     Settings[text.Substring(0, equals).Trim()] = text.Substring(equals + 1).Trim();
                 }
             }
+            factorySettings = new Dictionary<string, string>(Settings, StringComparer.OrdinalIgnoreCase);
             StoreFolder = storeFolder ?? Path.Combine(Path.GetTempPath(), "PrinterStandIn-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(StoreFolder);
 

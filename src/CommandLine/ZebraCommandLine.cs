@@ -26,6 +26,11 @@ namespace Zebra.Sdk.CommandLine
             new StoreFileCommand(),
             new GetObjectCommand(),
             new FirmwareUpdateCommand(),
+            new StatusCommand(),
+            new SetClockCommand(),
+            new ResetCommand(),
+            new DefaultSettingsCommand(),
+            new ConfigLabelCommand(),
         };
 
         public static int Main(string[] args)

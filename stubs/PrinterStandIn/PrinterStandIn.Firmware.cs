@@ -34,7 +34,7 @@ namespace PrinterStandIn
                 Settings["appl.name"] = version;
             }
             Note(client, $"firmware {version} received ({used} bytes), restarting");
-            Restart(Settings.TryGetValue("standin.restart_pause_ms", out string pause) ? int.Parse(pause) : 0);
+            Restart(RestartPause);
             return used;
         }
 

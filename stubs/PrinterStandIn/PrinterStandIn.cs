@@ -66,6 +66,7 @@ namespace PrinterStandIn
                     Settings[text.Substring(0, equals).Trim()] = text.Substring(equals + 1).Trim();
                 }
             }
+            factorySettings = new Dictionary<string, string>(Settings, StringComparer.OrdinalIgnoreCase);
             StoreFolder = storeFolder ?? Path.Combine(Path.GetTempPath(), "PrinterStandIn-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(StoreFolder);
 
@@ -118,6 +119,7 @@ namespace PrinterStandIn
             RawPort = ((IPEndPoint)rawListener.LocalEndpoint).Port;
             StatusPort = ((IPEndPoint)statusListener.LocalEndpoint).Port;
             WriteLog($"listening on {listenAddress}, raw port {RawPort}, status port {StatusPort}, file store {StoreFolder}");
+            StartDiscovery();
         }
 
         /// <summary>Stops listening and closes every connection.</summary>
@@ -137,6 +139,8 @@ namespace PrinterStandIn
         public void Dispose()
         {
             Stop();
+            StopDiscovery();
+            StopFtp();
         }
 
         /// <summary>

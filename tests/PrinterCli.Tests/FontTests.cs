@@ -36,7 +36,7 @@ namespace PrinterCli.Tests
             {
                 Thread.Sleep(20);
             }
-            return Path.Combine(fixture.Printer.StoreFolder, name.Replace(':', '_'));
+            return fixture.Printer.FilePath(name);
         }
 
         [Theory]

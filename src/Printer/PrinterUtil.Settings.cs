@@ -176,7 +176,7 @@ namespace Zebra.Sdk.Printer
         /// <summary>
         /// The values of the settings, asked for in one write of getvar lines.
         /// </summary>
-        private static string[] GetValues(string[] settings, Connection c)
+        internal static string[] GetValues(string[] settings, Connection c)
         {
             string request = string.Concat(settings.Select(s => $"! U1 getvar \"{s}\"{StringUtilities.CRLF}"));
             string answer = Encoding.UTF8.GetString(c.SendAndWaitForResponse(Encoding.UTF8.GetBytes(request)) ?? new byte[0]);

@@ -1,6 +1,5 @@
 using System;
 using System.Diagnostics;
-using System.Text;
 using Zebra.Sdk.Comm;
 using Zebra.Sdk.Printer;
 using Zebra.Sdk.Util.Internal;
@@ -52,7 +51,7 @@ namespace Zebra.Sdk.Weblink
 
                 updater.UpdateState(WeblinkConfigurationState.RetrieveSettings);
                 string[] locations = null;
-                Step("Could not retrieve the weblink settings", () => locations = new[] { SGD.GET(Location(1), connection), SGD.GET(Location(2), connection) });
+                Step("Could not retrieve the weblink settings", () => locations = PrinterUtil.GetValues(new[] { Location(1), Location(2) }, connection));
                 int slot = ChooseLocation(weblinkAddress, strategy, locations);
 
                 updater.UpdateState(WeblinkConfigurationState.ConfigureSettings);
@@ -60,7 +59,7 @@ namespace Zebra.Sdk.Weblink
                 Step("Could not configure the weblink settings", () => SGD.SET(Location(slot), weblinkAddress, connection));
 
                 updater.UpdateState(WeblinkConfigurationState.Restart);
-                Step("Could not restart the printer", () => Reset(connection));
+                Step("Could not restart the printer", () => PrinterUtil.ResetPrinter(connection));
                 connection.Close();
 
                 updater.UpdateState(WeblinkConfigurationState.ConnectAfterRestart);
@@ -126,11 +125,6 @@ namespace Zebra.Sdk.Weblink
         private static string Connections(int slot)
         {
             return $"weblink.ip.conn{slot}.num_connections";
-        }
-
-        private static void Reset(Connection c)
-        {
-            c.Write(Encoding.UTF8.GetBytes($"! U1 do \"device.reset\" \"\"{StringUtilities.CRLF}"));
         }
 
         /// <summary>

@@ -10,13 +10,6 @@ namespace PrinterStandIn
         /// <summary>The weblink connections held since the last restart.</summary>
         private readonly List<TcpClient> weblinkConnections = new List<TcpClient>();
 
-        /// <summary>SGD do "device.reset": the printer restarts, listening again after a short pause.</summary>
-        [DoAction("device.reset")]
-        private void Reset(Client client, string value)
-        {
-            Restart(500);
-        }
-
         /// <summary>
         /// Run after each restart (the constructor subscribes it to Restarted): drops the weblink connections
         /// held and sets every count to 0, then opens a TCP connection to the host and port of each configured

@@ -22,6 +22,7 @@ namespace PrinterCli.Tests
             this.fixture = fixture;
             server.Start();
             url = $"https://127.0.0.1:{((IPEndPoint)server.LocalEndpoint).Port}/weblink/";
+            fixture.Printer.Settings["standin.restart_pause_ms"] = "200";
             WeblinkConfigurator.RestartTimeLimit = 3000;
             WeblinkConfigurator.ConnectionTimeLimit = 3000;
         }
@@ -89,6 +90,7 @@ namespace PrinterCli.Tests
             SetLocations("", "");
             if (restartTooSlow)
             {
+                fixture.Printer.Settings["standin.restart_pause_ms"] = "1000";
                 WeblinkConfigurator.RestartTimeLimit = 1;
             }
             else

@@ -17,6 +17,14 @@ namespace Zebra.Sdk.CommandLine
             new SendDataCommand(),
             new SendJSONCommand(),
             new ConvertFontCommand(),
+            new TemplateCommand(),
+            new PrintCommand(),
+            new ConvertGraphicCommand(),
+            new DiscoverPrintersCommand(),
+            new ListFilesCommand(),
+            new DeleteFileCommand(),
+            new StoreFileCommand(),
+            new GetObjectCommand(),
         };
 
         public static int Main(string[] args)

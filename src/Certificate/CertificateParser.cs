@@ -68,7 +68,7 @@ namespace Zebra.Sdk.Certificate
                 List<string> keys = store.Aliases.Cast<string>().Where(store.IsKeyEntry).ToList();
                 if (keys.Count > 1)
                 {
-                    throw new ZebraCertificateException("The PKCS#12 file holds several keys (" + string.Join(", ", keys) + "): choose one with its alias.");
+                    throw new ZebraCertificateException("The PKCS#12 file holds several keys (" + string.Join(", ", keys.OrderBy(k => k)) + "): choose one with its alias.");
                 }
                 alias = keys.FirstOrDefault();
             }

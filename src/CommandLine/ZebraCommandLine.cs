@@ -25,6 +25,7 @@ namespace Zebra.Sdk.CommandLine
             new DeleteFileCommand(),
             new StoreFileCommand(),
             new GetObjectCommand(),
+            new ConvertCertificateCommand(),
         };
 
         public static int Main(string[] args)

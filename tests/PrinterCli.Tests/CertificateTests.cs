@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Text.RegularExpressions;
+using System.Threading;
 using Org.BouncyCastle.Asn1.X509;
 using Org.BouncyCastle.Cms;
 using Org.BouncyCastle.Crypto;
@@ -19,7 +21,7 @@ using Zebra.Sdk.Certificate;
 
 namespace PrinterCli.Tests
 {
-    public class CertificateTests : IDisposable
+    public class CertificateTests : IClassFixture<StandInFixture>, IDisposable
     {
         private static readonly SecureRandom Random = new SecureRandom();
         private static readonly AsymmetricCipherKeyPair RootKey = NewKey(), CaKey = NewKey(), ClientKey = NewKey(), OtherKey = NewKey();
@@ -28,11 +30,14 @@ namespace PrinterCli.Tests
         private static readonly X509Certificate Client = Issue("Client", ClientKey, "Intermediate", CaKey, false);
         private static readonly X509Certificate Other = Issue("Other", OtherKey, "Root", RootKey, false);
 
+        private readonly StandInFixture fixture;
         private readonly string folder = Path.Combine(Path.GetTempPath(), "CertificateTests-" + Guid.NewGuid().ToString("N"));
 
-        public CertificateTests()
+        public CertificateTests(StandInFixture fixture)
         {
+            this.fixture = fixture;
             Directory.CreateDirectory(folder);
+            File.WriteAllBytes(Path.Combine(folder, "client.p12"), Make("p12"));
         }
 
         public void Dispose()
@@ -89,7 +94,7 @@ namespace PrinterCli.Tests
         }
 
         /// <summary>The test files by kind, all with the password "secret" where one applies.</summary>
-        private static byte[] File(string kind)
+        private static byte[] Make(string kind)
         {
             switch (kind)
             {
@@ -108,7 +113,7 @@ namespace PrinterCli.Tests
 
         private static ZebraCertificateInfo Parse(string kind, string alias = null, string password = "secret")
         {
-            return CertificateParser.ParseCertificate(new MemoryStream(File(kind)), alias, password);
+            return CertificateParser.ParseCertificate(new MemoryStream(Make(kind)), alias, password);
         }
 
         private static IEnumerable<X509Certificate> Certificates(string pem)
@@ -128,6 +133,46 @@ namespace PrinterCli.Tests
             {
                 return "secret".ToCharArray();
             }
+        }
+
+        [Fact]
+        public void CertificateJobStoresTheFilesAndThePasswordOnThePrinterAndWritesThemToAFile()
+        {
+            string output = Path.Combine(folder, "out.zpl");
+            ConsoleCapture run = ConsoleCapture.Run("certificate", "-c", Path.Combine(folder, "client.p12"), "-k", "secret", "-p", fixture.Address, "-f", output);
+            Assert.Equal(0, run.ExitCode);
+            for (int i = 0; i < 100 && fixture.Printer.Settings["wlan.private_key_password"] != "secret"; i++)
+            {
+                Thread.Sleep(20);
+            }
+            Assert.Equal("secret", fixture.Printer.Settings["wlan.private_key_password"]);
+            Assert.Equal(new[] { Client }, Certificates(File.ReadAllText(fixture.Printer.FilePath("E:CLIENT.NRD"))));
+            Assert.Equal(ClientKey.Private, Key(File.ReadAllText(fixture.Printer.FilePath("E:CLIENTKEY.NRD"))));
+            Assert.Equal(new[] { Intermediate, Root }, Certificates(File.ReadAllText(fixture.Printer.FilePath("E:CACERT.NRD"))));
+
+            // The output file holds the same three files as CISDF downloads, then the password setting.
+            string written = File.ReadAllText(output);
+            MatchCollection files = Regex.Matches(written, "! CISDF\r\n(.*)\r\n(\\d+)\r\n.*\r\n");
+            Assert.Equal(new[] { "E:CLIENT.NRD", "E:CACERT.NRD", "E:CLIENTKEY.NRD" }, files.Cast<Match>().Select(m => m.Groups[1].Value));
+            foreach (Match file in files)
+            {
+                string body = written.Substring(file.Index + file.Length, int.Parse(file.Groups[2].Value));
+                Assert.Equal(File.ReadAllText(fixture.Printer.FilePath(file.Groups[1].Value)), body);
+            }
+            Assert.EndsWith("\r\n! U1 setvar \"wlan.private_key_password\" \"secret\"\r\n", written);
+        }
+
+        [Theory]
+        [InlineData("missing.p12", "The provided certificate file ({0}) cannot be found.")]
+        [InlineData("client.p12", "The output file ({1}) already exists.")]
+        public void AMissingCertificateFileAndAnExistingOutputFileAreRefused(string name, string message)
+        {
+            string certificate = Path.Combine(folder, name), output = Path.Combine(folder, "old.zpl");
+            File.WriteAllText(output, "old");
+            ConsoleCapture run = ConsoleCapture.Run("certificate", "-c", certificate, "-k", "secret", "-f", output);
+            Assert.Equal(1, run.ExitCode);
+            Assert.Equal(string.Format(message, certificate, output), run.Error.Trim());
+            Assert.Equal("old", File.ReadAllText(output));
         }
 
         [Theory]

@@ -31,6 +31,7 @@ namespace Zebra.Sdk.CommandLine
             new ResetCommand(),
             new DefaultSettingsCommand(),
             new ConfigLabelCommand(),
+            new ConvertCertificateCommand(),
         };
 
         public static int Main(string[] args)

@@ -1,0 +1,25 @@
+// Stand-in for a label printer, for runs and tests: the request for all its settings.
+using System;
+using System.Linq;
+
+namespace PrinterStandIn
+{
+    public partial class PrinterStandIn
+    {
+        /// <summary>
+        /// SGD getvar "allconfig": all settings of its table, one "name : value" line each, sorted by name.
+        /// </summary>
+        [Command("! U1 getvar \"allconfig\"")]
+        private int AllConfig(Client client, byte[] buffer, int start, int count)
+        {
+            int end = Array.IndexOf(buffer, (byte)'\n', start, count);
+            if (end < 0)
+            {
+                return NeedMore;
+            }
+            string[] lines = Settings.OrderBy(s => s.Key, StringComparer.Ordinal).Select(s => $"{s.Key} : {s.Value}").ToArray();
+            client.Reply.Append('"').Append(string.Join("\r\n", lines)).Append('"');
+            return end - start + 1;
+        }
+    }
+}

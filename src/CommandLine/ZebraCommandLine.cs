@@ -20,6 +20,11 @@ namespace Zebra.Sdk.CommandLine
             new TemplateCommand(),
             new PrintCommand(),
             new ConvertGraphicCommand(),
+            new DiscoverPrintersCommand(),
+            new ListFilesCommand(),
+            new DeleteFileCommand(),
+            new StoreFileCommand(),
+            new GetObjectCommand(),
         };
 
         public static int Main(string[] args)

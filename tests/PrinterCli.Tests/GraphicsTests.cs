@@ -57,7 +57,7 @@ namespace PrinterCli.Tests
         {
             Bitmap image = Image(10, 2, (x, y) => x < 5);
             string png = SaveImage(image, ImageFormat.Png), bmp = SaveImage(image, ImageFormat.Bmp);
-            string saved = Path.GetTempFileName(), stored = Path.Combine(fixture.Printer.StoreFolder, "E_LOGO.GRF");
+            string saved = Path.GetTempFileName(), stored = fixture.Printer.FilePath("E:LOGO.GRF");
             try
             {
                 Assert.Equal(0, ConsoleCapture.Run("graphic", png, "--name", "E:LOGO.GRF", "--printer", fixture.Address).ExitCode);

@@ -25,6 +25,11 @@ namespace Zebra.Sdk.CommandLine
             new DeleteFileCommand(),
             new StoreFileCommand(),
             new GetObjectCommand(),
+            new CreateProfileCommand(),
+            new CreateBackupCommand(),
+            new LoadProfileCommand(),
+            new LoadBackupCommand(),
+            new UploadProfileToMirrorServerCommand(),
         };
 
         public static int Main(string[] args)

@@ -74,7 +74,7 @@ namespace Zebra.Sdk.Device
             }
             catch (WebException e)
             {
-                return e.Message;
+                return ((e.Response as FtpWebResponse)?.StatusDescription ?? e.Message).Trim();
             }
         }
     }

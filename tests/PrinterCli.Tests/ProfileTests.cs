@@ -158,7 +158,7 @@ namespace PrinterCli.Tests
                 Assert.Equal("E:LABEL.ZPL", Entry(zip, "files/LABEL.ZPL"));
                 string settings = Entry(zip, "commands/settings.sgd");
                 Assert.Contains("! U1 setvar \"print.tone\" \"25.0\"\r\n", settings);
-                foreach (string name in new[] { "device.unique_id", "device.friendly_name", "ip.addr", "wlan.ip.addr", "interface.network.active.mac_addr" })
+                foreach (string name in new[] { "device.unique_id", "device.friendly_name", "ip.addr", "ip.port", "wlan.ip.addr", "interface.network.active.mac_addr" })
                 {
                     Assert.Equal(job == "backup", settings.Contains($"\"{name}\""));
                 }

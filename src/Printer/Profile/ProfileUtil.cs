@@ -11,8 +11,9 @@ namespace Zebra.Sdk.Printer.Profile
     /// What a profile and a backup take from a printer, and how one is loaded onto a printer.
     /// A backup restores the same printer: all its settings and all files of its drive E:. A profile is
     /// cloned onto other printers, so it leaves out what belongs to one device: its unique id, its name,
-    /// its addresses and its certificate and key files (.NRD). Neither takes what reports the printer's
-    /// state rather than its setup: its firmware and model, its counters, its clock, its status.
+    /// its addresses and raw port, and its certificate and key files (.NRD). Neither takes what reports
+    /// the printer's state rather than its setup: its firmware and model, its counters, its clock, its
+    /// status.
     /// </summary>
     internal static class ProfileUtil
     {
@@ -20,7 +21,7 @@ namespace Zebra.Sdk.Printer.Profile
         private static readonly string[] STATE_SETTINGS = { "appl.", "device.product_name", "odometer.", "rtc.", "head.", "media.status", "ribbon.status", "device.pause" };
 
         /// <summary>Settings of one device, which a profile leaves out; so are those whose name ends in "addr".</summary>
-        private static readonly string[] DEVICE_SETTINGS = { "device.unique_id", "device.friendly_name" };
+        private static readonly string[] DEVICE_SETTINGS = { "device.unique_id", "device.friendly_name", "ip.port" };
 
         /// <summary>The files a profile and a backup take: those of drive E:.</summary>
         internal const string FILES_PATTERN = ProfileFile.DRIVE + "*.*";

@@ -35,9 +35,13 @@ namespace Zebra.Sdk.Printer
             return new ZebraPrinterImpl(p.Connection, p.PrinterControlLanguage, info);
         }
 
+        /// <summary>
+        /// The Link-OS printer on the connection; a printer that is not one is refused with
+        /// NotALinkOsPrinterException, since the callers use the printer without a check.
+        /// </summary>
         public static ZebraPrinterLinkOs GetLinkOsPrinter(Connection c)
         {
-            return CreateLinkOsPrinter(GetInstance(c));
+            return CreateLinkOsPrinter(GetInstance(c)) ?? throw new NotALinkOsPrinterException();
         }
     }
 }

@@ -32,6 +32,11 @@ namespace Zebra.Sdk.CommandLine
             new DefaultSettingsCommand(),
             new ConfigLabelCommand(),
             new ConvertCertificateCommand(),
+            new CreateProfileCommand(),
+            new CreateBackupCommand(),
+            new LoadProfileCommand(),
+            new LoadBackupCommand(),
+            new UploadProfileToMirrorServerCommand(),
         };
 
         public static int Main(string[] args)

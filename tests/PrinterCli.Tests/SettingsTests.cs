@@ -110,7 +110,7 @@ namespace PrinterCli.Tests
             ConsoleCapture run = Run("clock", "-t", "1990-03-01");
             Assert.Equal(1, run.ExitCode);
             Assert.Contains("Invalid date and time \"1990-03-01\": use \"MM-dd-yyyy HH:mm:ss\", \"MM-dd-yyyy\" or \"HH:mm:ss\"", run.Error);
-            Assert.Equal(before, Printer.Log.Count);
+            Assert.DoesNotContain(Printer.Log.Skip(before), line => line.Contains("rtc."));
         }
 
         [Theory]

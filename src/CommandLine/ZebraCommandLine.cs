@@ -31,6 +31,12 @@ namespace Zebra.Sdk.CommandLine
             new ResetCommand(),
             new DefaultSettingsCommand(),
             new ConfigLabelCommand(),
+            new ConvertCertificateCommand(),
+            new CreateProfileCommand(),
+            new CreateBackupCommand(),
+            new LoadProfileCommand(),
+            new LoadBackupCommand(),
+            new UploadProfileToMirrorServerCommand(),
             new ConfigureWeblinkCommand(),
         };
 

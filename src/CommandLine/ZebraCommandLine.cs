@@ -37,6 +37,7 @@ namespace Zebra.Sdk.CommandLine
             new LoadProfileCommand(),
             new LoadBackupCommand(),
             new UploadProfileToMirrorServerCommand(),
+            new ConfigureWeblinkCommand(),
         };
 
         public static int Main(string[] args)

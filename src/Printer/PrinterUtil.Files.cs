@@ -6,7 +6,6 @@ using System.Net;
 using System.Text;
 using Zebra.Sdk.Comm;
 using Zebra.Sdk.Printer.Operations.Internal;
-using Zebra.Sdk.Util.Internal;
 
 namespace Zebra.Sdk.Printer
 {
@@ -113,7 +112,7 @@ namespace Zebra.Sdk.Printer
         public static byte[] GetObjectFromPrinter(string conn, string filePath)
         {
             return WithConnection(conn, c => c.SendAndWaitForResponse(
-                Encoding.UTF8.GetBytes($"! U1 do \"file.type\" \"{filePath}\"{StringUtilities.CRLF}")));
+                Encoding.UTF8.GetBytes(SGD.Line("do", "file.type", filePath))));
         }
 
         /// <summary>

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
 using Zebra.Sdk.Comm;
-using Zebra.Sdk.Util.Internal;
 
 namespace Zebra.Sdk.Printer
 {
@@ -63,7 +62,7 @@ namespace Zebra.Sdk.Printer
         public static string[] GetOdometerStatus(string conn)
         {
             string[] names = Enumerable.Range(0, ODOMETER.GetLength(0)).Select(i => ODOMETER[i, 0]).ToArray();
-            string[] values = WithConnection(conn, c => GetValues(names, c));
+            string[] values = WithConnection(conn, c => SGD.GET(names, c));
             return names.Select((name, i) => $"{ODOMETER[i, 1]}: {values[i]}").ToArray();
         }
 
@@ -116,7 +115,7 @@ namespace Zebra.Sdk.Printer
 
         internal static void ResetPrinter(Connection c)
         {
-            Do("device.reset", "", c);
+            SGD.DO("device.reset", "", c);
         }
 
         /// <summary>
@@ -124,7 +123,7 @@ namespace Zebra.Sdk.Printer
         /// </summary>
         public static void ResetNetwork(string conn)
         {
-            WithConnection(conn, c => Do("ip.restart", "", c));
+            WithConnection(conn, c => SGD.DO("ip.restart", "", c));
         }
 
         /// <summary>
@@ -133,7 +132,7 @@ namespace Zebra.Sdk.Printer
         /// </summary>
         public static void RestorePrinterDefaults(string conn)
         {
-            WithConnection(conn, c => Do("device.restore_defaults", "printer", c));
+            WithConnection(conn, c => SGD.DO("device.restore_defaults", "printer", c));
         }
 
         /// <summary>
@@ -141,7 +140,7 @@ namespace Zebra.Sdk.Printer
         /// </summary>
         public static void RestoreNetworkDefaults(string conn)
         {
-            WithConnection(conn, c => Do("device.restore_defaults", "network", c));
+            WithConnection(conn, c => SGD.DO("device.restore_defaults", "network", c));
         }
 
         /// <summary>
@@ -166,26 +165,6 @@ namespace Zebra.Sdk.Printer
         public static void PrintDirectoryLabel(string conn)
         {
             SendContents(conn, "^XA^WD*:*.*^XZ", "US-ASCII");
-        }
-
-        private static void Do(string setting, string value, Connection c)
-        {
-            c.Write(Encoding.UTF8.GetBytes($"! U1 do \"{setting}\" \"{value}\"{StringUtilities.CRLF}"));
-        }
-
-        /// <summary>
-        /// The values of the settings, asked for in one write of getvar lines.
-        /// </summary>
-        internal static string[] GetValues(string[] settings, Connection c)
-        {
-            string request = string.Concat(settings.Select(s => $"! U1 getvar \"{s}\"{StringUtilities.CRLF}"));
-            string answer = Encoding.UTF8.GetString(c.SendAndWaitForResponse(Encoding.UTF8.GetBytes(request)) ?? new byte[0]);
-            string[] values = Regex.Matches(answer, "\"([^\"]*)\"").Cast<Match>().Select(m => m.Groups[1].Value).ToArray();
-            if (values.Length != settings.Length)
-            {
-                throw new ConnectionException($"The printer answered {values.Length} of {settings.Length} settings");
-            }
-            return values;
         }
 
         /// <summary>

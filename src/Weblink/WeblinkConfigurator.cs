@@ -51,7 +51,7 @@ namespace Zebra.Sdk.Weblink
 
                 updater.UpdateState(WeblinkConfigurationState.RetrieveSettings);
                 string[] locations = null;
-                Step("Could not retrieve the weblink settings", () => locations = PrinterUtil.GetValues(new[] { Location(1), Location(2) }, connection));
+                Step("Could not retrieve the weblink settings", () => locations = SGD.GET(new[] { Location(1), Location(2) }, connection));
                 int slot = ChooseLocation(weblinkAddress, strategy, locations);
 
                 updater.UpdateState(WeblinkConfigurationState.ConfigureSettings);

@@ -4,7 +4,6 @@ using System.IO;
 using System.IO.Compression;
 using System.Text;
 using System.Text.RegularExpressions;
-using Zebra.Sdk.Util.Internal;
 
 namespace Zebra.Sdk.Printer.Profile
 {
@@ -35,7 +34,7 @@ namespace Zebra.Sdk.Printer.Profile
                 {
                     foreach (KeyValuePair<string, string> setting in Settings)
                     {
-                        settings.Write($"! U1 setvar \"{setting.Key}\" \"{setting.Value}\"{StringUtilities.CRLF}");
+                        settings.Write(SGD.Line("setvar", setting.Key, setting.Value));
                     }
                 }
                 foreach (KeyValuePair<string, byte[]> file in Files)

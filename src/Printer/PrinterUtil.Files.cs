@@ -80,14 +80,20 @@ namespace Zebra.Sdk.Printer
         {
             WithConnection(conn, c =>
             {
-                ZebraPrinter printer = ZebraPrinterFactory.GetInstance(c);
-                string name = nameOnPrinter ?? FileNameOnPrinter(localFilePath, printer.PrinterControlLanguage);
-                Stream source = File.OpenRead(localFilePath);
-                using (PrinterFileDescriptor file = new PrinterFileDescriptor(source, name, new PrinterFileMetadata(source)))
-                {
-                    new FileStorer(new List<PrinterFileDescriptor> { file }, c, printer.PrinterControlLanguage, null).Execute();
-                }
+                PrinterLanguage language = ZebraPrinterFactory.GetInstance(c).PrinterControlLanguage;
+                StoreFile(c, File.OpenRead(localFilePath), nameOnPrinter ?? FileNameOnPrinter(localFilePath, language), language);
             });
+        }
+
+        /// <summary>
+        /// Stores the source's bytes on the printer under the name, through FileStorer; closes the source.
+        /// </summary>
+        internal static void StoreFile(Connection c, Stream source, string nameOnPrinter, PrinterLanguage language)
+        {
+            using (PrinterFileDescriptor file = new PrinterFileDescriptor(source, nameOnPrinter, new PrinterFileMetadata(source)))
+            {
+                new FileStorer(new List<PrinterFileDescriptor> { file }, c, language, null).Execute();
+            }
         }
 
         /// <summary>

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Zebra.Sdk.Comm;
-using Zebra.Sdk.Printer.Operations.Internal;
 
 namespace Zebra.Sdk.Printer.Profile
 {
@@ -96,11 +95,7 @@ namespace Zebra.Sdk.Printer.Profile
             foreach (KeyValuePair<string, byte[]> file in profile.Files)
             {
                 step($"Storing {file.Key}");
-                Stream source = new MemoryStream(file.Value);
-                using (PrinterFileDescriptor descriptor = new PrinterFileDescriptor(source, file.Key, new PrinterFileMetadata(source)))
-                {
-                    new FileStorer(new List<PrinterFileDescriptor> { descriptor }, c, PrinterLanguage.ZPL, null).Execute();
-                }
+                PrinterUtil.StoreFile(c, new MemoryStream(file.Value), file.Key, PrinterLanguage.ZPL);
             }
         }
     }

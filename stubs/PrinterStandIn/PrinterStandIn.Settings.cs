@@ -5,7 +5,6 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
-using System.Text;
 
 namespace PrinterStandIn
 {
@@ -134,14 +133,13 @@ namespace PrinterStandIn
         [Command("^XA^WD")]
         private int DirectoryLabel(Client client, byte[] buffer, int start, int count)
         {
-            string text = Encoding.ASCII.GetString(buffer, start, count);
-            int end = text.IndexOf("^XZ", StringComparison.OrdinalIgnoreCase);
+            string pattern = ZplParameter(buffer, start, count, 6, out int end);
             if (end < 0)
             {
                 return NeedMore;
             }
-            PrintLabel(client, "directory " + text.Substring(6, end - 6), FileNames());
-            return end + 3;
+            PrintLabel(client, "directory " + pattern, FileNames());
+            return end;
         }
 
         /// <summary>Logs a printed label, its lines sorted.</summary>

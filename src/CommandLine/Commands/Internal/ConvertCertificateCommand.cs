@@ -110,7 +110,7 @@ namespace Zebra.Sdk.CommandLine.Commands.Internal
             VerboseFormatPrint("Accessing certificate file {0}\n", new object[] { sourceFileInfo.FullName });
 
             // Open the certificate file
-            using (FileStream fileStream = new FileStream(sourceFileInfo.FullName, FileMode.Open))
+            using (FileStream fileStream = new FileStream(sourceFileInfo.FullName, FileMode.Open, FileAccess.Read))
             {
                 // Parsing happens before either output is chosen, so a bad file, alias or password
                 // fails before any printer connection is opened or any output file is created.

@@ -259,7 +259,7 @@ namespace Zebra.Sdk.CommandLine.Commands.Internal
                 VerboseFormatPrint("Reading from {0}\n", new object[] { fontArgFile });
                 // FileMode.Open throws when the file is missing; there is no friendly message for
                 // this, unlike the certificate command.
-                return new FileStream(fontArgFile, FileMode.Open);
+                return new FileStream(fontArgFile, FileMode.Open, FileAccess.Read);
             }
             else
             {

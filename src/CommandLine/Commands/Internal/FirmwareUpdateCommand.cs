@@ -70,7 +70,7 @@ namespace Zebra.Sdk.CommandLine.Commands.Internal
                 
                 // The file is opened only to read its version here; the update call below takes
                 // the path and reads it again.
-                using (FileStream fileStream = new FileStream(firmwareZipFilePath, FileMode.Open))
+                using (FileStream fileStream = new FileStream(firmwareZipFilePath, FileMode.Open, FileAccess.Read))
                 {
                     newVersion = FirmwareUtil.ExtractFirmwareVersion(fileStream);
                 }

@@ -173,7 +173,7 @@ namespace Zebra.Sdk.CommandLine.Commands.Internal
                 if (IsValidFile(dataTest))
                 {
                     VerbosePrint(String.Format("Using file {0}", dataTest));                    
-                    inputSource = new FileStream(dataTest, FileMode.Open);
+                    inputSource = new FileStream(dataTest, FileMode.Open, FileAccess.Read);
                 }
                 else
                 {

@@ -87,7 +87,7 @@ namespace Zebra.Sdk.CommandLine.Commands.Internal
           VerbosePrint(String.Format("Sending data from file {0}", data));
           // The file is opened only for reading and handed to SendContents together with the
           // encoding name.
-          PrinterUtil.SendContents(GetConnectionFromArgs(opts, connectionString), new FileStream(data, FileMode.Open), GetEncoding(opts));
+          PrinterUtil.SendContents(GetConnectionFromArgs(opts, connectionString), new FileStream(data, FileMode.Open, FileAccess.Read), GetEncoding(opts));
         }
         else
         {

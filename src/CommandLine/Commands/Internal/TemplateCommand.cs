@@ -74,7 +74,7 @@ namespace Zebra.Sdk.CommandLine.Commands.Internal
             
             try
             {
-                using (FileStream fs = new FileStream(opts.GetArg(XML_CSV_FILE_INDEX), FileMode.Open))
+                using (FileStream fs = new FileStream(opts.GetArg(XML_CSV_FILE_INDEX), FileMode.Open, FileAccess.Read))
                 {
                     // The output is opened after the data file, so a missing data file leaves any
                     // existing save file untouched.
@@ -104,7 +104,7 @@ namespace Zebra.Sdk.CommandLine.Commands.Internal
             
             try
             {
-                using (FileStream fs = new FileStream(opts.GetArg(XML_CSV_FILE_INDEX), FileMode.Open))
+                using (FileStream fs = new FileStream(opts.GetArg(XML_CSV_FILE_INDEX), FileMode.Open, FileAccess.Read))
                 {
                     outputStream = GetOutputStream(opts);
 

@@ -23,22 +23,24 @@ namespace PrinterCli.Tests
 
         /// <summary>
         /// Runs the built program under Mono with the input on its standard input, for the jobs that
-        /// read the process's own standard input; returns its exit code.
+        /// read the process's own standard input; returns its exit code and standard error.
         /// </summary>
-        public static int RunProgram(string input, params string[] args)
+        public static ConsoleCapture RunProgram(string input, params string[] args)
         {
             string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "PrinterCli.exe");
             ProcessStartInfo start = new ProcessStartInfo("mono", "\"" + exe + "\" " + string.Join(" ", args))
             {
                 UseShellExecute = false,
                 RedirectStandardInput = true,
+                RedirectStandardError = true,
             };
             using (Process process = Process.Start(start))
             {
                 process.StandardInput.Write(input);
                 process.StandardInput.Close();
+                string error = process.StandardError.ReadToEnd();
                 process.WaitForExit();
-                return process.ExitCode;
+                return new ConsoleCapture { ExitCode = process.ExitCode, Error = error };
             }
         }
 

@@ -75,7 +75,7 @@ namespace PrinterCli.Tests
         public void SaveWritesTheCommandForTheFontOnStandardInput()
         {
             string file = Path.Combine(folder, "font.zpl");
-            Assert.Equal(0, ConsoleCapture.RunProgram("not a real font", "convertfont", "--tte", "--name", "R:MY.TTE", "--save", file));
+            Assert.Equal(0, ConsoleCapture.RunProgram("not a real font", "convertfont", "--tte", "--name", "R:MY.TTE", "--save", file).ExitCode);
             Assert.Equal("~DYR:MY,B,E,15,,not a real font", File.ReadAllText(file));
         }
 

@@ -44,7 +44,7 @@ namespace PrinterCli.Tests
             File.Delete(file);
 
             before = fixture.Printer.Received.Length;
-            Assert.Equal(0, ConsoleCapture.RunProgram("piped data", "send", fixture.Address));
+            Assert.Equal(0, ConsoleCapture.RunProgram("piped data", "send", fixture.Address).ExitCode);
             Assert.Equal("piped data", ReceivedSince(before, Encoding.UTF8, "piped data"));
         }
 

@@ -90,9 +90,15 @@ namespace PrinterCli.Tests
             Assert.Equal(2, PrintedSince(before, 2));
 
             before = PrintedLabels();
-            Assert.Equal(0, ConsoleCapture.RunProgram("x,y\nz,w\n", "print", fixture.Address, "--template", PathOf("template.zpl"), "--csv"));
+            Assert.Equal(0, ConsoleCapture.RunProgram("x,y\nz,w\n", "print", fixture.Address, "--template", PathOf("template.zpl"), "--csv").ExitCode);
             Assert.Equal(2, PrintedSince(before, 2));
             Assert.Contains(fixture.Printer.Log, line => line.EndsWith("command: " + Label("z", "w").TrimEnd('\n')));
+
+            int lines = fixture.Printer.Log.Count;
+            ConsoleCapture empty = ConsoleCapture.RunProgram("", "print", fixture.Address, "--template", PathOf("template.zpl"), "--csv");
+            Assert.Equal(1, empty.ExitCode);
+            Assert.Contains("No data to read from standard in.", empty.Error);
+            Assert.Equal(lines, fixture.Printer.Log.Count);
         }
 
         [Theory]

@@ -183,8 +183,15 @@ namespace Zebra.Sdk.CommandLine.Commands.Internal
             }
             else
             {
-                // Console.In is not peeked here: its buffer would take the bytes this stream must read.
-                inputSource = Console.OpenStandardInput();
+                // Standard input is read whole into memory, so an empty one is refused before any
+                // connection is made.
+                inputSource = new MemoryStream();
+                Console.OpenStandardInput().CopyTo(inputSource);
+                if (inputSource.Length == 0)
+                {
+                    throw new IOException("No data to read from standard in.");
+                }
+                inputSource.Position = 0;
             }
 
             return inputSource;

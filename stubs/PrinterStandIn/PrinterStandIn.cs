@@ -210,6 +210,7 @@ namespace PrinterStandIn
             }
             catch (SocketException) { }
             catch (ObjectDisposedException) { }
+            catch (InvalidOperationException) { }
         }
 
         private void Serve(Client client)

@@ -82,11 +82,22 @@ namespace PrinterCli.Tests
             }
         }
 
-        [Fact]
-        public void ClockJobSetsTheLocalTimeWithoutAValue()
+        [Theory]
+        [InlineData(null)]
+        [InlineData("th-TH")]
+        public void ClockJobSetsTheLocalTimeWithoutAValue(string culture)
         {
+            CultureInfo user = CultureInfo.CurrentCulture;
             Printer.Settings["rtc.time"] = "09:30:00";
-            Assert.Equal(0, Run("clock").ExitCode);
+            try
+            {
+                CultureInfo.CurrentCulture = culture == null ? user : new CultureInfo(culture);
+                Assert.Equal(0, Run("clock").ExitCode);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = user;
+            }
             Eventually(() => Printer.Settings["rtc.time"] != "09:30:00");
             Assert.Equal(DateTime.Now.ToString("MM-dd-yyyy", CultureInfo.InvariantCulture), Printer.Settings["rtc.date"]);
         }

@@ -62,7 +62,7 @@ namespace Zebra.Sdk.CommandLine.Commands.Internal
       if (time == null) {
           // Formatted to match the full "MM-dd-yyyy HH:mm:ss" form of the option, for example
           // "03-01-1990 12:12:12".
-          timeToSet = DateTime.Now.ToString("MM-dd-yyyy HH:mm:ss");
+          timeToSet = DateTime.Now.ToString("MM-dd-yyyy HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
           VerbosePrint(String.Format("Using local system time {0} since none specified by user.", timeToSet));
       } else {
           // User input is passed on as given and not parsed here, so a date only or a time only

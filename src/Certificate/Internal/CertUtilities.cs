@@ -352,11 +352,13 @@ namespace Zebra.Sdk.Certificate.Internal
                 w.Writer.Close();
             }
 
-            catch (Org.BouncyCastle.Utilities.IO.Pem.PemGenerationException)
+            catch (Org.BouncyCastle.Utilities.IO.Pem.PemGenerationException e)
             {
+                throw new ZebraCertificateException("Failed to encode the private key.", e);
             }
             catch (IOException)
             {
+                throw;
             }
         }
 
@@ -612,13 +614,13 @@ namespace Zebra.Sdk.Certificate.Internal
         }
 
         /// <summary>
-        /// Returns the next certificate, skipping null reads. The loop is bounded only by the
-        /// stream position, so it depends on how far the PemReader has buffered.
+        /// Returns the next certificate, skipping null reads, or null once the reader has reached
+        /// the end of the stream.
         /// </summary>
         private X509Certificate ReadObject(PemReader reader)
         {
             X509Certificate cert = null;
-            while (((StreamReader)reader.Reader).BaseStream.Position <= ((StreamReader)reader.Reader).BaseStream.Length)
+            while (!((StreamReader)reader.Reader).EndOfStream)
             {
                 cert = (X509Certificate)reader.ReadObject();
                 if (cert != null) return cert;

@@ -42,14 +42,14 @@ namespace Zebra.Sdk.Certificate.Internal
             }
 
         /// <summary>
-        /// The PKCS#8 info is parsed back to its inner key structure, so the PEM type follows the
-        /// key algorithm rather than a generic private key.
+        /// The PKCS#8 info is turned back into its key, so the PEM type follows the key algorithm
+        /// (for example RSA PRIVATE KEY) rather than a generic private key.
         /// </summary>
         public void PemWriterHelper(Org.BouncyCastle.Asn1.Pkcs.PrivateKeyInfo privateKey,  StringWriter strWriter)
         {
            
                 PemWriter w = new PemWriter(strWriter);
-                w.WriteObject(privateKey.ParsePrivateKey());
+                w.WriteObject(PrivateKeyFactory.CreateKey(privateKey));
                 w.Writer.Close();
             
             

@@ -9,11 +9,13 @@ namespace Zebra.Sdk.Comm
     public class BluetoothConnectionInsecure : BluetoothConnection
     {
         /// <summary>
-        /// Connection-string parsing in the base constructor builds the secure connector. The
-        /// insecure connector is used only by the MAC-address constructors.
+        /// Connection-string parsing in the base constructor builds the secure connector, which is
+        /// replaced here by the insecure one, as the MAC-address constructors use.
         /// </summary>
         protected BluetoothConnectionInsecure(ConnectionInfo connectionInfo) : base(connectionInfo)
-        { }
+        {
+            this.zebraConnector = new BluetoothInsecureZebraConnectorImpl(macAddress, ConnectionChannel.PRINTING_CHANNEL);
+        }
 
         /// <summary>
         /// Create a connection to a given Bluetooth printer using the default times to wait for data to read.

@@ -9,11 +9,12 @@ namespace Zebra.Sdk.Comm
     public class BluetoothStatusConnectionInsecure : BluetoothStatusConnection
     {
         /// <summary>
-        /// The base constructor creates the secure status connector. The insecure one comes only
-        /// from the MAC-address constructors.
+        /// The base constructor creates the secure status connector, which is replaced here by the
+        /// insecure one, as the MAC-address constructors use.
         /// </summary>
         protected BluetoothStatusConnectionInsecure(ConnectionInfo connectionInfo) : base(connectionInfo)
         {
+            this.zebraConnector = new BluetoothInsecureZebraConnectorImpl(macAddress, ConnectionChannel.STATUS_CHANNEL);
         }
 
         /// <summary>

@@ -200,9 +200,9 @@ namespace Zebra.Sdk.Comm
             string tempFilePath = "";
             try
             {
-                // Every write uses the same file name in the temp folder, and the file is deleted
+                // Every write uses a new file of its own in the temp folder, and the file is deleted
                 // in finally.
-                tempFilePath = string.Format("{0}_zsdk_._zsdk_", Path.GetTempPath());
+                tempFilePath = Path.GetTempFileName();
                 using (FileStream fs = new FileStream(tempFilePath, FileMode.Create))
                 {
                     fs.Write(data, offset, length);

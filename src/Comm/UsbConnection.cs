@@ -187,15 +187,15 @@ namespace Zebra.Sdk.Comm
         }
 
         /// <summary>
-        /// Requests above one byte go straight to the device and bypass the read-ahead buffer; one,
-        /// zero or a negative count is served from the buffer, and a negative count returns
-        /// everything held.
+        /// Requests above one byte go straight to the device while the read-ahead buffer is empty;
+        /// any other request is served from the buffer, and a negative count returns everything
+        /// held.
         /// </summary>
         public override byte[] Read(int maxBytesToRead)
         {
             byte[] data = null;
 
-            if (maxBytesToRead > 1)
+            if (maxBytesToRead > 1 && (temporaryReadBuffer == null || temporaryReadBuffer.Length == 0))
             {
                 data = usbDevice.Read(maxBytesToRead);
             }

@@ -1,5 +1,6 @@
 // Stand-in for the Windows Runtime API, for a machine with a Bluetooth radio that finds no device.
 using System.Runtime.CompilerServices;
+using System.Threading;
 using System.Threading.Tasks;
 using Windows.Foundation;
 
@@ -13,6 +14,15 @@ namespace System
         public static Task<TResult> AsTask<TResult>(this IAsyncOperation<TResult> source)
         {
             return ((CompletedOperation<TResult>)source).task;
+        }
+
+        /// <summary>
+        /// The operations of this stand-in have finished when they are handed out, so the token
+        /// cancels only one that is awaited after the cancellation.
+        /// </summary>
+        public static Task<TResult> AsTask<TResult>(this IAsyncOperation<TResult> source, CancellationToken cancellationToken)
+        {
+            return cancellationToken.IsCancellationRequested ? Task.FromCanceled<TResult>(cancellationToken) : source.AsTask();
         }
 
         public static TaskAwaiter<TResult> GetAwaiter<TResult>(this IAsyncOperation<TResult> source)

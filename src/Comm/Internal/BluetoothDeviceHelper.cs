@@ -39,8 +39,10 @@ namespace Zebra.Sdk.Comm.Internal
             try
             {
                 device = GetBluetoothDevice(btAddress);
-                // Reading Pairing throws if the lookup returned null; that exception passes
-                // through the catch below unchanged.
+                if (device == null)
+                {
+                    throw new ConnectionException("Device not found.");
+                }
                 var deviceInformation = device.DeviceInformation.Pairing;
                 var accessStatus = await device.RequestAccessAsync();
 

@@ -33,8 +33,9 @@ namespace Zebra.Sdk.Comm.Internal
         }
 
         /// <summary>
-        /// async void: exceptions thrown here are not returned to the caller, so the handler's
-        /// DiscoveryFinished call is the only completion signal.
+        /// async void: nothing can be returned to the caller, so an error ends the discovery with
+        /// the services found so far, and the handler's DiscoveryFinished call is the only
+        /// completion signal.
         /// </summary>
         public async void DoDiscovery()
         {
@@ -62,6 +63,11 @@ namespace Zebra.Sdk.Comm.Internal
                     throw new DiscoveryException(String.Format("Service discovery exception: {0}",
                         rfcommDeviceServicesResult.Error));
                 }
+            }
+            catch (Exception)
+            {
+                // The handler has no error callback; an unknown device, denied access or a failed
+                // query must not escape this async void method and end the process.
             }
             finally
             {

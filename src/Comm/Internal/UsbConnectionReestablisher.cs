@@ -71,7 +71,7 @@ namespace Zebra.Sdk.Comm.Internal
                         connectionMap = GetPrinterIdMap(printerName, conn);
 
                         // for serial number of null -- matched against exact name. For new devices -- This is the only method.
-                        if (connName.Equals(printerName) || serialNumber.Equals(connectionMap["SERIAL_NUMBER"]))
+                        if (connName.Equals(printerName) || (serialNumber != null && connectionMap.TryGetValue("SERIAL_NUMBER", out string enumeratedSerialNumber) && serialNumber.Equals(enumeratedSerialNumber)))
                         {
                             break;
                         }

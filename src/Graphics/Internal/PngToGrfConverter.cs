@@ -86,6 +86,8 @@ namespace Zebra.Sdk.Graphics.Internal
 
                 for (int j = 0; j < height; j++)
                 {
+                    // Each source row starts paddedStride bytes after the previous one.
+                    ctr = j * paddedStride;
                     for (int k = 0; k < newWidth; k++)
                     {
                         // Inverted so that source pixels with a set bit come out clear, and clear

@@ -35,10 +35,13 @@ namespace Zebra.Sdk.Graphics.Internal
         public ZebraImage(string imageFilePath)
         {
             if (imageFilePath == null) throw new System.ArgumentException("image path arg cannot be null");
-            // The stream is closed once the bitmap is built.
+            // The file is closed once it is copied into memory; the bitmap keeps that copy as the
+            // source stream it needs for its whole lifetime.
             using (FileStream inputStream = new FileStream(imageFilePath, FileMode.Open, FileAccess.Read))
             {
-                image = new Bitmap(inputStream);
+                MemoryStream imageStream = new MemoryStream();
+                inputStream.CopyTo(imageStream);
+                image = new Bitmap(imageStream);
             }
             if (image == null) throw new IOException("unknown image type");
         }
@@ -90,7 +93,7 @@ namespace Zebra.Sdk.Graphics.Internal
         public void GetRGB(int startX, int startY, int width, int height, int[] rgbArray, int offset, int scanSize)
         {
             if (rgbArray == null) rgbArray = new int[offset + (height * scanSize)];
-            int inputIndex = 0;
+            int inputIndex = offset;
             int outputIndex = offset;
             // Each output row starts scanSize entries after the previous one. For example, width 4
             // and scanSize 6 fill entries 0..3 and then 6..9, leaving 4 and 5 untouched.
@@ -126,7 +129,8 @@ namespace Zebra.Sdk.Graphics.Internal
                     // scaled on its own, so the aspect ratio is not kept.
                     graphics.DrawImage(image, destinationRectangle, 0, 0, image.Width, image.Height, GraphicsUnit.Pixel);
                     // The clone is a separate bitmap, so it outlives the disposal of scaledImage
-                    // at the end of the using block.
+                    // at the end of the using block; the image it replaces is released.
+                    image.Dispose();
                     image = scaledImage.Clone(destinationRectangle, pixelFormat);
                     return true;
                 }

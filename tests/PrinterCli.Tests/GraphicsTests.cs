@@ -62,6 +62,8 @@ namespace PrinterCli.Tests
             {
                 Assert.Equal(0, ConsoleCapture.Run("graphic", png, "--name", "E:LOGO.GRF", "--printer", fixture.Address).ExitCode);
                 Assert.Equal(0, ConsoleCapture.Run("graphic", bmp, "-n", "E:LOGO.GRF", "--save", saved).ExitCode);
+                // The job has closed the file: it can be opened with no sharing.
+                new FileStream(saved, FileMode.Open, FileAccess.ReadWrite, FileShare.None).Dispose();
                 Assert.Equal("~DGE:LOGO.GRF,4,2,F800F800", File.ReadAllText(saved));
                 for (int i = 0; i < 100 && !File.Exists(stored); i++)
                 {

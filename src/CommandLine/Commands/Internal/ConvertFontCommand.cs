@@ -142,7 +142,7 @@ namespace Zebra.Sdk.CommandLine.Commands.Internal
             finally
             {
                 // The hex dump sits in finally, so partial output is still printed when conversion
-                // throws; fontInput is never disposed on this path.
+                // throws; fontInput is disposed last, as on the printer path.
                 if(outputStream is FileStream)
                     outputStream.Dispose();
                 else if(outputStream is MemoryStream)
@@ -151,6 +151,7 @@ namespace Zebra.Sdk.CommandLine.Commands.Internal
                     using(BinaryReader reader = new BinaryReader(outputStream))
                         Console.Write(string.Concat(Array.ConvertAll(reader.ReadBytes((int)outputStream.Length), x => x.ToString("x2"))));
                 }
+                fontInput.Dispose();
             }
         }
 

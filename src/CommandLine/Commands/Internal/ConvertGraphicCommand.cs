@@ -121,13 +121,17 @@ namespace Zebra.Sdk.CommandLine.Commands.Internal
             }
             finally
             {
-                // Only the printer stream is closed and disposed here; a FileStream opened for the
-                // save option is not disposed in this method.
+                // The printer stream is closed and disposed here, and so is the file or standard
+                // output stream, which flushes what was written to it.
                 if (outStream is PrinterConnectionOutputStream)
                 {
                     ((PrinterConnectionOutputStream)outStream).ClosePrinterConnection();
                     // Disposal follows ClosePrinterConnection so the connection is shut before the
                     // stream wrapping it is released.
+                    outStream.Dispose();
+                }
+                else
+                {
                     outStream.Dispose();
                 }
             }

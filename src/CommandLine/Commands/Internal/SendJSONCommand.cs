@@ -106,9 +106,9 @@ namespace Zebra.Sdk.CommandLine.Commands.Internal
           else //READ from console
           {
             VerbosePrint("Reading from Console in");
-            // Only the first line of console input is read, so JSON spread over several lines is
-            // cut off after the first.
-            byte[] bytes = Encoding.UTF8.GetBytes(Console.ReadLine());
+            // The whole console input is read, so JSON spread over several lines is sent whole, and
+            // an empty input is sent as empty text.
+            byte[] bytes = Encoding.UTF8.GetBytes(Console.In.ReadToEnd());
             // Those UTF-8 bytes are decoded again with the -e encoding; with the default both
             // steps are UTF-8 and the text comes through unchanged.
             SendJsonOperation op = new SendJsonOperation(printer.Connection, printer.PrinterControlLanguage, Encoding.GetEncoding(GetEncoding(opts)).GetString(bytes));

@@ -180,17 +180,20 @@ namespace Zebra.Sdk.Printer.Discovery
 
             };
 
-            // Finishing enumeration reports DiscoveryFinished and cancels the timed Stop. The
-            // watcher is not stopped at this point.
+            // Finishing enumeration reports DiscoveryFinished, cancels the timed Stop and stops the
+            // watcher, so no device is reported after DiscoveryFinished.
             btDevWatcher.EnumerationCompleted += (devWatcher, objArgs) =>
             {
                 discoveryHandler.DiscoveryFinished();
                 cancellationToken.Cancel();
+                btDevWatcher.Stop();
             };
 
-            // Task.Delay(-1) never completes, so with -1 the watcher stops only on the
-            // radio-disabled path. Negative values other than -1 make Task.Delay throw.
-            Task.Delay(waitForResponsesTimeout).ContinueWith(t => btDevWatcher.Stop(), cancellationToken.Token);
+            // Task.Delay(-1) never completes, so with -1 the watcher stops only when enumeration
+            // completes or on the radio-disabled path. Negative values other than -1 make Task.Delay
+            // throw. A stopped watcher raises no EnumerationCompleted, so the timed Stop reports
+            // DiscoveryFinished itself.
+            Task.Delay(waitForResponsesTimeout).ContinueWith(t => { btDevWatcher.Stop(); discoveryHandler.DiscoveryFinished(); }, cancellationToken.Token);
 
             // Handlers are attached before Start so that no early Added or EnumerationCompleted
             // events are missed.

@@ -126,14 +126,10 @@ namespace Zebra.Sdk.CommandLine.Commands.Internal
                 if (outStream is PrinterConnectionOutputStream)
                 {
                     ((PrinterConnectionOutputStream)outStream).ClosePrinterConnection();
-                    // Disposal follows ClosePrinterConnection so the connection is shut before the
-                    // stream wrapping it is released.
-                    outStream.Dispose();
                 }
-                else
-                {
-                    outStream.Dispose();
-                }
+                // Disposal follows ClosePrinterConnection so the connection is shut before the
+                // stream wrapping it is released.
+                outStream.Dispose();
             }
         }
 

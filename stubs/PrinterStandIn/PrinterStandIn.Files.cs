@@ -27,12 +27,19 @@ namespace PrinterStandIn
             return Path.Combine(StoreFolder, colon > 0 ? name.Substring(0, colon) : "E", name.Substring(colon + 1));
         }
 
-        /// <summary>Stores the bytes under the printer file name, replacing a file of that name.</summary>
+        /// <summary>
+        /// Stores the bytes under the printer file name, replacing a file of that name. They are
+        /// written beside the drive folders first and then moved in, so a listing never shows a file
+        /// that is only partly written.
+        /// </summary>
         public void StoreFile(string printerName, byte[] data)
         {
             string path = FilePath(printerName);
+            string part = Path.Combine(StoreFolder, Guid.NewGuid().ToString("N") + ".part");
             Directory.CreateDirectory(Path.GetDirectoryName(path));
-            File.WriteAllBytes(path, data);
+            File.WriteAllBytes(part, data);
+            File.Delete(path);
+            File.Move(part, path);
         }
 
         /// <summary>The names (D:NAME.EXT) of the files in the store, sorted.</summary>

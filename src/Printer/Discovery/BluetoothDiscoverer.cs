@@ -133,7 +133,7 @@ namespace Zebra.Sdk.Printer.Discovery
             // The token cancels only the delayed Stop scheduled below. It does not stop the
             // watcher itself.
             DeviceWatcher btDevWatcher = DeviceInformation.CreateWatcher(classDeviceSelector);
-            CancellationTokenSource cancellationToken = new CancellationTokenSource();
+            CancellationTokenSource cancellationTokenSource = new CancellationTokenSource();
 
             btDevWatcher.Added += (devWatcher, devInfo) =>
             {
@@ -172,7 +172,7 @@ namespace Zebra.Sdk.Printer.Discovery
                     {
                         // Cancelling first keeps the delayed Stop from running against a watcher
                         // stopped here.
-                        cancellationToken.Cancel();
+                        cancellationTokenSource.Cancel();
                         btDevWatcher.Stop();
                         discoveryHandler.DiscoveryError("Bluetooth radio is currently disabled");
                     }
@@ -185,7 +185,7 @@ namespace Zebra.Sdk.Printer.Discovery
             btDevWatcher.EnumerationCompleted += (devWatcher, objArgs) =>
             {
                 discoveryHandler.DiscoveryFinished();
-                cancellationToken.Cancel();
+                cancellationTokenSource.Cancel();
                 btDevWatcher.Stop();
             };
 
@@ -193,7 +193,7 @@ namespace Zebra.Sdk.Printer.Discovery
             // completes or on the radio-disabled path. Negative values other than -1 make Task.Delay
             // throw. A stopped watcher raises no EnumerationCompleted, so the timed Stop reports
             // DiscoveryFinished itself.
-            Task.Delay(waitForResponsesTimeout).ContinueWith(t => { btDevWatcher.Stop(); discoveryHandler.DiscoveryFinished(); }, cancellationToken.Token);
+            Task.Delay(waitForResponsesTimeout).ContinueWith(t => { btDevWatcher.Stop(); discoveryHandler.DiscoveryFinished(); }, cancellationTokenSource.Token);
 
             // Handlers are attached before Start so that no early Added or EnumerationCompleted
             // events are missed.

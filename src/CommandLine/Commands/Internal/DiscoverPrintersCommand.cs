@@ -16,7 +16,7 @@ namespace Zebra.Sdk.CommandLine.Commands.Internal
         private static readonly Option LOCAL_BROADCAST_OPTION = new Option("l", "local", "Local Broadcast Discovery");
         private static readonly Option SUBNET_OPTION = new Option("s", "subnet", "Subnet Discovery").AddArg("addr", true);
         private static readonly Option DIRECTED_BROADCAST_OPTION = new Option("r", "directed", "Subnet Discovery").AddArg("addr", true);
-        private static readonly Option USB_OPTION = new Option("d", "driver", "ZDesigner Driver Discovery");
+        private static readonly Option DRIVER_OPTION = new Option("d", "driver", "ZDesigner Driver Discovery");
         private static readonly Option DIRECT_USB_OPTION = new Option("u", "usb", "Direct USB Discovery");
         private static readonly Option BT_OPTION = new Option("b", "bluetooth", "Bluetooth Discovery");
         private static readonly Option JSON_OPTION = new Option("j", "json", "Output JSON");
@@ -33,7 +33,7 @@ namespace Zebra.Sdk.CommandLine.Commands.Internal
             options.Add(LOCAL_BROADCAST_OPTION);
             options.Add(SUBNET_OPTION);
             options.Add(DIRECTED_BROADCAST_OPTION);
-            options.Add(USB_OPTION);
+            options.Add(DRIVER_OPTION);
             options.Add(DIRECT_USB_OPTION);
             options.Add(BT_OPTION);
             options.Add(JSON_OPTION);
@@ -42,7 +42,7 @@ namespace Zebra.Sdk.CommandLine.Commands.Internal
 
             // The first group holds the mutually exclusive discovery methods; direct USB and
             // Bluetooth are not in it, so they are only kept apart by the else-if order in Run.
-            groups.Add(new OptionGroup().CreateGroup(MULTICAST_OPTION, LOCAL_BROADCAST_OPTION, SUBNET_OPTION, DIRECTED_BROADCAST_OPTION, USB_OPTION));
+            groups.Add(new OptionGroup().CreateGroup(MULTICAST_OPTION, LOCAL_BROADCAST_OPTION, SUBNET_OPTION, DIRECTED_BROADCAST_OPTION, DRIVER_OPTION));
             // Only one output format may be chosen: XML, JSON or verbose.
             groups.Add(new OptionGroup().CreateGroup(JSON_OPTION, XML_OPTION, ZebraCommandConstants.VERBOSE_OPTION));
         }
@@ -104,7 +104,7 @@ namespace Zebra.Sdk.CommandLine.Commands.Internal
                 VerboseFormatPrint("Performing directed broadcast of {0}\n", hostname);
                 NetworkDiscoverer.DirectedBroadcast(handler, hostname, timeout);
             }
-            else if (opts.ContainsOption(USB_OPTION))
+            else if (opts.ContainsOption(DRIVER_OPTION))
             {
                 VerbosePrint("Scanning Driver USB ports");
                 IList<DiscoveredPrinterDriver> printers = UsbDiscoverer.GetZebraDriverPrinters();
@@ -169,7 +169,7 @@ namespace Zebra.Sdk.CommandLine.Commands.Internal
             b.Append($"\t{ZebraCommandConstants.CMD_PREFIX} {CommandName} --{SUBNET_OPTION.LongName} 1.2.3.4-100\n");
 
             b.Append($"Find all USB printers:\n");
-            b.Append($"\t{ZebraCommandConstants.CMD_PREFIX} {CommandName} --{USB_OPTION.LongName}\n");
+            b.Append($"\t{ZebraCommandConstants.CMD_PREFIX} {CommandName} --{DRIVER_OPTION.LongName}\n");
 
             b.Append($"Find printers and return in XML\n");
             b.Append($"\t{ZebraCommandConstants.CMD_PREFIX} {CommandName} --{XML_OPTION.LongName}\n");

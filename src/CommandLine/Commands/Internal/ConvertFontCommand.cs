@@ -240,8 +240,7 @@ namespace Zebra.Sdk.CommandLine.Commands.Internal
             {
                 try
                 {
-                    string printer = opts.GetOptionArgument(PRINTER_OPTION);
-                    return GetConnectionFromArgs(opts, printer);
+                    return GetConnectionFromArgs(opts, opts.GetOptionArgument(PRINTER_OPTION));
                 }catch(Exception){};
             }
             return null;

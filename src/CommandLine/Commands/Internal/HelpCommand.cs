@@ -62,9 +62,9 @@ namespace Zebra.Sdk.CommandLine.Commands.Internal
                 StringBuilder builder = new StringBuilder();
                 cmd.GetFormattedOptionsHelp(builder);
                 // Each line of option help is indented by three spaces.
-                foreach (string str in builder.ToString().Split('\n'))
+                foreach (string line in builder.ToString().Split('\n'))
                 {
-                    Console.WriteLine("   {0}", str);
+                    Console.WriteLine("   {0}", line);
                 }
 
                 Console.WriteLine("Example commands: \n{0}\n", cmd.GetExamples());

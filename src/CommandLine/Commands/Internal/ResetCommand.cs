@@ -65,21 +65,21 @@ namespace Zebra.Sdk.CommandLine.Commands.Internal
         {
             // The single positional argument is the connection string; it is also echoed in the
             // verbose messages.
-            String resetVal = opts.GetArg(CONNECTION_ARG_INDEX);
+            String connectionArgument = opts.GetArg(CONNECTION_ARG_INDEX);
             // The connection is opened before the options are checked, so even the no-option case
             // connects.
-            var conn = GetConnectionFromArgs(opts, resetVal);
+            var connectionString = GetConnectionFromArgs(opts, connectionArgument);
             // Printer reset takes priority over network reset; the group keeps the two from being
             // combined.
             if (opts.ContainsOption(PRINTER_OPTION))
             {
-                VerbosePrint(String.Format("Resetting printer {0}", resetVal));
-                PrinterUtil.ResetPrinter(conn);
+                VerbosePrint(String.Format("Resetting printer {0}", connectionArgument));
+                PrinterUtil.ResetPrinter(connectionString);
             }
             else if (opts.ContainsOption(NETWORK_OPTION))
             {
-                VerbosePrint(String.Format("Resetting network on {0}", resetVal));
-                PrinterUtil.ResetNetwork(conn);
+                VerbosePrint(String.Format("Resetting network on {0}", connectionArgument));
+                PrinterUtil.ResetNetwork(connectionString);
             }
             else
             {

@@ -167,18 +167,18 @@ namespace Zebra.Sdk.CommandLine.Commands.Internal
             Stream inputSource;
             // The second argument is treated as a path if such a file exists, otherwise as literal
             // data. For example, "hello,world" becomes the data itself.
-            String dataTest = opts.GetArg(PRINT_ARG_INDEX);
-            if (dataTest != null)
+            String dataArgument = opts.GetArg(PRINT_ARG_INDEX);
+            if (dataArgument != null)
             {
-                if (IsValidFile(dataTest))
+                if (IsValidFile(dataArgument))
                 {
-                    VerbosePrint(String.Format("Using file {0}", dataTest));                    
-                    inputSource = new FileStream(dataTest, FileMode.Open, FileAccess.Read);
+                    VerbosePrint(String.Format("Using file {0}", dataArgument));                    
+                    inputSource = new FileStream(dataArgument, FileMode.Open, FileAccess.Read);
                 }
                 else
                 {
                     Console.WriteLine("Could not find file, interpreting second argument as data.");
-                    inputSource = new MemoryStream(Encoding.UTF8.GetBytes(dataTest));
+                    inputSource = new MemoryStream(Encoding.UTF8.GetBytes(dataArgument));
                 }
             }
             else
@@ -206,8 +206,8 @@ namespace Zebra.Sdk.CommandLine.Commands.Internal
             bool fileExists = false;
             try
             {
-                FileInfo f = new FileInfo(filePath);
-                fileExists = f.Exists;
+                FileInfo fileInfo = new FileInfo(filePath);
+                fileExists = fileInfo.Exists;
             }
             catch
             {

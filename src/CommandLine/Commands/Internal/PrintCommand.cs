@@ -93,7 +93,7 @@ namespace Zebra.Sdk.CommandLine.Commands.Internal
 				// Output goes to the --save file, or else to memory and is echoed to the console
 				// in finally.
 				outputSource = opts.ContainsOption(SAVE_OPTION) ? new FileStream(opts.GetOptionArgument(SAVE_OPTION), FileMode.Create) 
-					: (Stream) new MemoryStream();
+					: new MemoryStream();
 				
 				if (opts.ContainsOption(XML_OPTION))
 				{

@@ -127,12 +127,12 @@ namespace Zebra.Sdk.CommandLine.Commands.Internal
         /// </summary>
         private void CheckFilesExist(string xmlCsvPath, string templatePath)
         {
-            FileInfo fi = new FileInfo(xmlCsvPath);
-            FileInfo templateFi = new FileInfo(templatePath);
+            FileInfo dataFile = new FileInfo(xmlCsvPath);
+            FileInfo templateFile = new FileInfo(templatePath);
 
             this.VerbosePrint("Checking valid file paths...");
 
-            if (!fi.Exists || !templateFi.Exists)
+            if (!dataFile.Exists || !templateFile.Exists)
             {
                 throw new ArgumentException("Must specify a valid data and template file.");
             }

@@ -92,8 +92,8 @@ namespace Zebra.Sdk.CommandLine.Commands.Internal
             {
               VerbosePrint(string.Format("Sending JSON data from file {0}", data));
               // The whole file is read in one go with the encoding named by -e.
-              string str = File.ReadAllText(data, Encoding.GetEncoding(GetEncoding(opts)));
-              SendJsonOperation sendJSONOperation = new SendJsonOperation(printer.Connection, printer.PrinterControlLanguage, str);
+              string json = File.ReadAllText(data, Encoding.GetEncoding(GetEncoding(opts)));
+              SendJsonOperation sendJSONOperation = new SendJsonOperation(printer.Connection, printer.PrinterControlLanguage, json);
               this.ExecuteAndCheckResponse(opts, sendJSONOperation);
             }
             else

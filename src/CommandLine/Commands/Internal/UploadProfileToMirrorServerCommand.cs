@@ -44,7 +44,7 @@ namespace Zebra.Sdk.CommandLine.Commands.Internal
             string profileFilePath = opts.GetArg(ZPROFILE_INDEX);
             // Server is argument 0 and profile is argument 1, the reverse of the order the
             // variables are declared in.
-            string serverName = opts.GetArg(FTP_SERVER);
+            string serverName = opts.GetArg(FTP_SERVER_INDEX);
             VerbosePrint(string.Format("Sending {0} to {1}", profileFilePath, serverName));
 
             string userName = opts.GetOptionArgument(FTP_USERNAME_OPTION);
@@ -75,7 +75,7 @@ namespace Zebra.Sdk.CommandLine.Commands.Internal
 
         private static Option FTP_USERNAME_OPTION = new Option("u", "username", "FTP Username").AddArg("user", true);
         private static Option FTP_PASSWORD_OPTION = new Option("p", "password", "FTP Password").AddArg("pass", true);
-        private static int FTP_SERVER = 0;
+        private static int FTP_SERVER_INDEX = 0;
         private static int ZPROFILE_INDEX = 1;
 
         protected override Util.Internal.Range ExpectedArgRange

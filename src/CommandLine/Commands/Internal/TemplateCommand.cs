@@ -180,8 +180,7 @@ namespace Zebra.Sdk.CommandLine.Commands.Internal
         {
             get
             {
-                String usageString = string.Format("usage: {0} {1} <csvOrXmlFile> <templateFile> [<options>]\n", ZebraCommandConstants.CMD_PREFIX, CommandName);
-                return GetDefaultHelpWithCustomUsage(usageString);
+                return GetDefaultHelpWithCustomUsage(string.Format("usage: {0} {1} <csvOrXmlFile> <templateFile> [<options>]\n", ZebraCommandConstants.CMD_PREFIX, CommandName));
             }
         }
         

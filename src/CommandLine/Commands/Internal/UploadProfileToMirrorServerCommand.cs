@@ -90,8 +90,7 @@ namespace Zebra.Sdk.CommandLine.Commands.Internal
         {
             get
             {
-                String usageString = String.Format("usage: {0} {1} <server> <profileFile> [<options>]\n", ZebraCommandConstants.CMD_PREFIX, CommandName);
-                return GetDefaultHelpWithCustomUsage(usageString);
+                return GetDefaultHelpWithCustomUsage(String.Format("usage: {0} {1} <server> <profileFile> [<options>]\n", ZebraCommandConstants.CMD_PREFIX, CommandName));
             }
         }
         

@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using String = System.String;
 using System.Text;
 
 using Zebra.Sdk.CommandLine.Internal;

@@ -58,16 +58,16 @@ namespace Zebra.Sdk.Comm
             // Group 2 is the path without the optional USB_DIRECT: prefix and must contain
             // "usb#vid" and "pid" hex ids; text that fails the match is rejected so another
             // connection type can claim it.
-            List<String> myInfo = RegexUtil.GetMatches("^\\s*(USB_DIRECT:)?([^:]*(usb#vid\\D){1}([a-f0-9]+)(\\Dpid\\D){1}([a-f0-9]+)[^:]+)\\s*$", connectionData);
-            if (myInfo.Count == 0)
+            List<String> matches = RegexUtil.GetMatches("^\\s*(USB_DIRECT:)?([^:]*(usb#vid\\D){1}([a-f0-9]+)(\\Dpid\\D){1}([a-f0-9]+)[^:]+)\\s*$", connectionData);
+            if (matches.Count == 0)
                 throw new NotMyConnectionDataException(string.Format("USB Connection doesn't understand {0}", connectionData));
 
             symbolicName = connectionData;
             // GetMatches returns the whole match first, so a count above 2 means group 2 exists
             // and the prefix-free path is used.
-            if (myInfo.Count > 2)
+            if (matches.Count > 2)
             {
-                symbolicName = myInfo[2];
+                symbolicName = matches[2];
             }
 
             // The stored name is swapped for a discovered printer address that ends with it once
@@ -178,10 +178,10 @@ namespace Zebra.Sdk.Comm
         {
             if (Connected)
             {
-                byte[] b = Read(1);
-                if (b == null || b.Length == 0)
+                byte[] character = Read(1);
+                if (character == null || character.Length == 0)
                     return -1;
-                return b[0];
+                return character[0];
             }
             return -1;
         }
@@ -218,9 +218,9 @@ namespace Zebra.Sdk.Comm
                         // The unread tail is kept for the next call, e.g. 10 buffered and 4 asked
                         // leaves 6.
                         int newSize = temporaryReadBuffer.Length - maxBytesToRead;
-                        byte[] temp = new byte[newSize];
-                        Array.Copy(temporaryReadBuffer, maxBytesToRead, temp, 0, newSize);
-                        temporaryReadBuffer = temp;
+                        byte[] remaining = new byte[newSize];
+                        Array.Copy(temporaryReadBuffer, maxBytesToRead, remaining, 0, newSize);
+                        temporaryReadBuffer = remaining;
                     }
                 }
             }

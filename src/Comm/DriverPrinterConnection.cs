@@ -17,7 +17,7 @@ namespace Zebra.Sdk.Comm
     {
         private string printerName;
 
-        private MemoryStream bOut;
+        private MemoryStream readBuffer;
 
         UsbDeviceDriver usbDeviceDriver;
 
@@ -41,7 +41,7 @@ namespace Zebra.Sdk.Comm
 
             this.maxTimeoutForRead = DEFAULT_MAX_TIMEOUT_FOR_READ;
             this.timeToWaitForMoreData = DEFAULT_TIME_TO_WAIT_FOR_MORE_DATA;
-            bOut = new MemoryStream();
+            readBuffer = new MemoryStream();
         }
 
         /// <summary>
@@ -67,7 +67,7 @@ namespace Zebra.Sdk.Comm
             this.maxTimeoutForRead = maxTimeoutForRead;
             this.timeToWaitForMoreData = timeToWaitForMoreData;
             this.printerName = printerName;
-            bOut = new MemoryStream();
+            readBuffer = new MemoryStream();
         }
 
         private string ConnectionBuilderPrefix => "USB";
@@ -142,7 +142,7 @@ namespace Zebra.Sdk.Comm
             {
                 // Bytes buffered earlier by BytesAvailable or ReadChar come first, followed by
                 // fresh printer data.
-                byte[] previous = (bOut.Length > 0) ? bOut.ToArray() : new byte[0];
+                byte[] previous = (readBuffer.Length > 0) ? readBuffer.ToArray() : new byte[0];
                 byte[] fromPrinter = ReadFromPrinter();
 
                 byte[] ret = new byte[fromPrinter.Length + previous.Length];
@@ -150,7 +150,7 @@ namespace Zebra.Sdk.Comm
                 Array.Copy(previous, 0, ret, 0, previous.Length);
                 Array.Copy(fromPrinter, 0, ret, previous.Length, fromPrinter.Length);
                 // The buffer is emptied because its contents have now been returned.
-                bOut = new MemoryStream();
+                readBuffer = new MemoryStream();
                 return ret;
             }
 
@@ -168,19 +168,19 @@ namespace Zebra.Sdk.Comm
             {
                 byte[] readArray;
                 // The printer is queried only when nothing is buffered.
-                if (bOut.Length == 0)
+                if (readBuffer.Length == 0)
                 {
                     readArray = ReadFromPrinter();
                 }
                 else
                 {
-                    readArray = bOut.ToArray();
+                    readArray = readBuffer.ToArray();
                 }
                 if (readArray.Length == 0)
                     return -1;
-                bOut = new MemoryStream();
+                readBuffer = new MemoryStream();
                 // The bytes after the first one are kept for later reads.
-                bOut.Write(readArray, 1, readArray.Length - 1);
+                readBuffer.Write(readArray, 1, readArray.Length - 1);
                 // The mask yields a value from 0 to 255.
                 return readArray[0] & 0xFF;
             }
@@ -247,9 +247,9 @@ namespace Zebra.Sdk.Comm
         public override int BytesAvailable()
         {
             int available = 0;
-            // Fresh data is stored in bOut, so polling does not consume it. Read and ReadChar
+            // Fresh data is stored in readBuffer, so polling does not consume it. Read and ReadChar
             // return it later.
-            if (Connected && bOut.Length == 0)
+            if (Connected && readBuffer.Length == 0)
             {
                 var data = ReadFromPrinter();
                 if (data.Length < 0)
@@ -260,7 +260,7 @@ namespace Zebra.Sdk.Comm
                 {
                     try
                     {
-                        bOut.Write(data, 0, data.Length);
+                        readBuffer.Write(data, 0, data.Length);
                     }
                     catch (IOException)
                     {
@@ -273,7 +273,7 @@ namespace Zebra.Sdk.Comm
             {
                 // Runs when bytes are already buffered or the connection is closed, and returns
                 // the buffered count.
-                available = (int)bOut.Length;
+                available = (int)readBuffer.Length;
             }
 
             return available;
@@ -310,11 +310,11 @@ namespace Zebra.Sdk.Comm
             {
                 if (disposing)
                 {
-                    // bOut is set to null, so members that use it fail after disposal.
-                    if (bOut != null)
+                    // readBuffer is set to null, so members that use it fail after disposal.
+                    if (readBuffer != null)
                     {
-                        bOut.Dispose();
-                        bOut = null;
+                        readBuffer.Dispose();
+                        readBuffer = null;
                     }
 
                     if (usbDeviceDriver != null)

@@ -208,8 +208,7 @@ namespace Zebra.Sdk.Comm
                     fs.Write(data, offset, length);
                     fs.Flush();
                 }
-                Boolean result = usbDeviceDriver.SendFileToPrinter(printerName, tempFilePath);
-                if (!result) throw new ConnectionException(string.Format("Error writing to connection: {0}", printerName));
+                if (!usbDeviceDriver.SendFileToPrinter(printerName, tempFilePath)) throw new ConnectionException(string.Format("Error writing to connection: {0}", printerName));
                 // Data is logged only after the driver has accepted it.
                 WriteToLogStream(data, offset, length);
             }

@@ -93,8 +93,8 @@ namespace Zebra.Sdk.Graphics.Internal
         public void GetRGB(int startX, int startY, int width, int height, int[] rgbArray, int offset, int scanSize)
         {
             if (rgbArray == null) rgbArray = new int[offset + (height * scanSize)];
-            int inputIndex = offset;
-            int outputIndex = offset;
+            int index = offset;
+            int rowStart = offset;
             // Each output row starts scanSize entries after the previous one. For example, width 4
             // and scanSize 6 fill entries 0..3 and then 6..9, leaving 4 and 5 untouched.
             for (int y = startY; y < startY + height; y++)
@@ -103,10 +103,10 @@ namespace Zebra.Sdk.Graphics.Internal
                 {
                     // The cast means GetRGB works only while the backing image is a Bitmap; every
                     // constructor and ScaleImage keep it one.
-                    rgbArray[inputIndex++] = ((Bitmap)image).GetPixel(x, y).ToArgb();
+                    rgbArray[index++] = ((Bitmap)image).GetPixel(x, y).ToArgb();
                 }
-                outputIndex += scanSize;
-                inputIndex = outputIndex;
+                rowStart += scanSize;
+                index = rowStart;
             }
         }
 

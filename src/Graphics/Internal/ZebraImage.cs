@@ -116,7 +116,7 @@ namespace Zebra.Sdk.Graphics.Internal
             if (width <= 0 || height <= 0) return false;
 
             // Use a pixelformat that is likely to work for Image.FromStream
-            PixelFormat pixelFormat = (int)image.PixelFormat == 0 ? PixelFormat.Format32bppPArgb : image.PixelFormat;
+            PixelFormat pixelFormat = image.PixelFormat == PixelFormat.Undefined ? PixelFormat.Format32bppPArgb : image.PixelFormat;
 
             // Temporarily draw on a bitmap before saving into image
             using (Bitmap scaledImage = new Bitmap(width, height))

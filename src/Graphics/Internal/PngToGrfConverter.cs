@@ -79,21 +79,21 @@ namespace Zebra.Sdk.Graphics.Internal
                 int width = bmpSrc.PixelWidth;
                 int height = bmpSrc.PixelHeight;
                 // Bytes written per row, rounded up. Width 10 gives 2.
-                int newWidth = width / DATA_SIZE;
-                if ((width % DATA_SIZE) > 0) newWidth++;
+                int rowBytes = width / DATA_SIZE;
+                if ((width % DATA_SIZE) > 0) rowBytes++;
 
-                int ctr = 0;
+                int dataIndex = 0;
 
                 for (int j = 0; j < height; j++)
                 {
                     // Each source row starts paddedStride bytes after the previous one.
-                    ctr = j * paddedStride;
-                    for (int k = 0; k < newWidth; k++)
+                    dataIndex = j * paddedStride;
+                    for (int k = 0; k < rowBytes; k++)
                     {
                         // Inverted so that source pixels with a set bit come out clear, and clear
                         // ones come out set.
-                        int output = Invert(data[ctr++]);
-                        if (k == (newWidth - 1))
+                        int output = Invert(data[dataIndex++]);
+                        if (k == (rowBytes - 1))
                         {
                             // Clears the pad bits in the last byte of a row. Width 10 masks 6 bits
                             // with 0xC0, and width 16 masks none.

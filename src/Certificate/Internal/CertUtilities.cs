@@ -222,9 +222,9 @@ namespace Zebra.Sdk.Certificate.Internal
 
                     // Starts at 1 to skip the end-entity certificate at index 0, so only issuing
                     // CAs are written. A chain of length 1 writes nothing.
-                    for (int count = 1; count < chain.Length; count++)
+                    for (int index = 1; index < chain.Length; index++)
                     {
-                        byte[] data = chain[count].Certificate.GetEncoded();
+                        byte[] data = chain[index].Certificate.GetEncoded();
                         pemCert = ConvertDerCertToPemCert(data);
                         sw.Write(pemCert + "\r\n");
                     }
@@ -423,9 +423,9 @@ namespace Zebra.Sdk.Certificate.Internal
 
             // This only sizes the StringBuilder. For 130 characters and a two-character newline it
             // reserves 2*2 = 4 extra characters.
-            int numLines = System.Environment.NewLine.Length * (s.Length / lineLength);
+            int separatorLength = System.Environment.NewLine.Length * (s.Length / lineLength);
 
-            System.Text.StringBuilder newString = new System.Text.StringBuilder(s.Length + numLines);
+            System.Text.StringBuilder newString = new System.Text.StringBuilder(s.Length + separatorLength);
 
             int i = 0;
 

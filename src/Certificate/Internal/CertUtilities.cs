@@ -218,15 +218,12 @@ namespace Zebra.Sdk.Certificate.Internal
                 try
                 {
                     X509CertificateEntry[] chain = GetCertificateChain(alias, keyStore);
-                    string pemCert = "";
 
                     // Starts at 1 to skip the end-entity certificate at index 0, so only issuing
                     // CAs are written. A chain of length 1 writes nothing.
                     for (int index = 1; index < chain.Length; index++)
                     {
-                        byte[] data = chain[index].Certificate.GetEncoded();
-                        pemCert = ConvertDerCertToPemCert(data);
-                        sw.Write(pemCert + "\r\n");
+                        sw.Write(ConvertDerCertToPemCert(chain[index].Certificate.GetEncoded()) + "\r\n");
                     }
                     return;
                 }
@@ -307,10 +304,7 @@ namespace Zebra.Sdk.Certificate.Internal
                 {
                     // Index 0 is the end-entity certificate; GetCertificateChain guarantees at
                     // least one entry.
-                    byte[] data = chain[0].Certificate.GetEncoded();
-                    string pemCert = ConvertDerCertToPemCert(data);
-
-                    sw.Write(pemCert);
+                    sw.Write(ConvertDerCertToPemCert(chain[0].Certificate.GetEncoded()));
                     return;
                 }
                 catch (Exception e)
@@ -346,8 +340,7 @@ namespace Zebra.Sdk.Certificate.Internal
                 pkcs8Gen.Password = privatekeyPassphrase.ToCharArray();
 
                 Org.BouncyCastle.Utilities.IO.Pem.PemWriter w = new Org.BouncyCastle.Utilities.IO.Pem.PemWriter(privateKeyWriter);
-                Org.BouncyCastle.Utilities.IO.Pem.PemObject pemObject = pkcs8Gen.Generate();
-                w.WriteObject(pemObject);
+                w.WriteObject(pkcs8Gen.Generate());
                 // Closing the inner writer closes the caller's TextWriter and its stream.
                 w.Writer.Close();
             }
@@ -528,8 +521,7 @@ namespace Zebra.Sdk.Certificate.Internal
                 using (StreamReader sr = new StreamReader(keyStream))
                 {
 
-                    string pemContents = sr.ReadToEnd();
-                    return GetKeyFile(pemContents, passKey);
+                    return GetKeyFile(sr.ReadToEnd(), passKey);
                 }
             }
             catch (IOException)
@@ -548,8 +540,7 @@ namespace Zebra.Sdk.Certificate.Internal
             IAsymmetricCipherKeyPairGenerator keyPairGenerator = GeneratorUtilities.GetKeyPairGenerator("RSA");
                 
             //we need 512 bits or more
-            KeyGenerationParameters genParams = new KeyGenerationParameters(new SecureRandom(), 2048);
-            keyPairGenerator.Init(genParams);
+            keyPairGenerator.Init(new KeyGenerationParameters(new SecureRandom(), 2048));
 
             return keyPairGenerator.GenerateKeyPair();
         }

@@ -59,11 +59,11 @@ namespace Zebra.Sdk.Comm.Internal
                         {
                             var services = operation.GetResults().Services;
 
-                            foreach (var serivce in services)
+                            foreach (var service in services)
                             {
-                                if (serivce.ServiceId.Uuid.Equals(channelId))
+                                if (service.ServiceId.Uuid.Equals(channelId))
                                 {
-                                    rfcommDeviceService = serivce;
+                                    rfcommDeviceService = service;
                                     break;
                                 }
                             }

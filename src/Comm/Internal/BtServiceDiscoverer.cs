@@ -51,10 +51,10 @@ namespace Zebra.Sdk.Comm.Internal
                 {
                     foreach (var rfcommDeviceService in rfcommDeviceServicesResult.Services)
                     {
-                        var uuid = ServiceUUIDToChannel(rfcommDeviceService.ServiceId.Uuid);
-                        if (uuid != null)
+                        var channel = ServiceUUIDToChannel(rfcommDeviceService.ServiceId.Uuid);
+                        if (channel != null)
                         {
-                            serviceDiscoveryHandler.FoundService((ConnectionChannel)uuid);
+                            serviceDiscoveryHandler.FoundService((ConnectionChannel)channel);
                         }
                     }
                 }

@@ -29,11 +29,11 @@ namespace Zebra.Sdk.Comm.Internal
         /// </summary>
         public override void ReestablishConnection(Printer.PrinterReconnectionHandler handler)
         {
-            ZebraPrinterLinkOs printerControlLanguage = WaitForUsbPrinterToComeOnlineViaSgdAndGetFwVer();
+            ZebraPrinterLinkOs linkOsPrinter = WaitForUsbPrinterToComeOnline();
             try
             {
-                string firmwareVersion = SGD.GET("appl.name", printerControlLanguage.Connection);
-                handler.PrinterOnline(printerControlLanguage, firmwareVersion);
+                string firmwareVersion = SGD.GET("appl.name", linkOsPrinter.Connection);
+                handler.PrinterOnline(linkOsPrinter, firmwareVersion);
             }
             catch (Exception ex)
             {
@@ -46,7 +46,7 @@ namespace Zebra.Sdk.Comm.Internal
         /// has passed or a connection is successfully made.
         /// </summary>
         /// <returns>The printer of the successful connection</returns>
-        protected ZebraPrinterLinkOs WaitForUsbPrinterToComeOnlineViaSgdAndGetFwVer()
+        protected ZebraPrinterLinkOs WaitForUsbPrinterToComeOnline()
         {
             // TickCount wraps to negative after about 24.9 days of uptime; Abs keeps the start
             // time non-negative for the timeout check.

@@ -174,7 +174,7 @@ namespace Zebra.Sdk.Comm.Internal
             {
             }
 
-            AddDeviceIdArtributesToMap(usbDeviceIdString, ref connectionAttributes);
+            AddDeviceIdAttributesToMap(usbDeviceIdString, ref connectionAttributes);
 
             // For ZMotif devices the raw serial is an integer whose bits carry part, year, week
             // and sequence; it is rewritten to printable form.
@@ -462,7 +462,7 @@ namespace Zebra.Sdk.Comm.Internal
         /// Reads "KEY:value;" pairs; long and short key forms go to one entry, and later tokens
         /// overwrite earlier ones.
         /// </summary>
-        public void AddDeviceIdArtributesToMap(String deviceId, ref Dictionary<String, String> map)
+        public void AddDeviceIdAttributesToMap(String deviceId, ref Dictionary<String, String> map)
         {
             String[] tokens = deviceId.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
 

@@ -283,12 +283,12 @@ namespace Zebra.Sdk.Comm.Internal
         public String DecodeZmotifSerialNumber(string serialNumber)
         {
             StringBuilder newSerialNumber = new StringBuilder();
-            int decodeSerialNumber = 0;
+            int serialNumberValue = 0;
             try
             {
                 // int.Parse rejects values above int.MaxValue, so any serial with bit 31 set is
                 // returned undecoded.
-                decodeSerialNumber = int.Parse(serialNumber, System.Globalization.CultureInfo.InvariantCulture);
+                serialNumberValue = int.Parse(serialNumber, System.Globalization.CultureInfo.InvariantCulture);
             }
             catch (Exception e)
             {
@@ -297,7 +297,7 @@ namespace Zebra.Sdk.Comm.Internal
             StringBuilder bits = new StringBuilder();
             for (int i = 31; i >= 25; i--)  // Part number ID
             {
-                bits.Append(Convert.ToString((decodeSerialNumber >> i) & 1, 2));
+                bits.Append(Convert.ToString((serialNumberValue >> i) & 1, 2));
             }
             int bitValue = Convert.ToInt32(bits.ToString(), 2);
             switch (bitValue)  // Part number ID
@@ -345,7 +345,7 @@ namespace Zebra.Sdk.Comm.Internal
             bits = new StringBuilder();
             for (int i = 24; i >= 19; i--)  // Year
             {
-                bits.Append(Convert.ToString((decodeSerialNumber >> i) & 1, 2));
+                bits.Append(Convert.ToString((serialNumberValue >> i) & 1, 2));
             }
             bitValue = Convert.ToInt32(bits.ToString(), 2);
             // Year and week are padded to two digits, e.g. year 7 becomes "07".
@@ -358,7 +358,7 @@ namespace Zebra.Sdk.Comm.Internal
             bits = new StringBuilder();
             for (int i = 18; i >= 13; i--)  // Week
             {
-                bits.Append(Convert.ToString((decodeSerialNumber >> i) & 1, 2));
+                bits.Append(Convert.ToString((serialNumberValue >> i) & 1, 2));
             }
             bitValue = Convert.ToInt32(bits.ToString(), 2);
             if (bitValue < 10)
@@ -370,7 +370,7 @@ namespace Zebra.Sdk.Comm.Internal
             bits = new StringBuilder();
             for (int i = 12; i >= 0; i--) // Sequence
             {
-                bits.Append(Convert.ToString((decodeSerialNumber >> i) & 1, 2));
+                bits.Append(Convert.ToString((serialNumberValue >> i) & 1, 2));
             }
             bitValue = Convert.ToInt32(bits.ToString(), 2);
             // Sequence gets a leading "0" then is padded to four digits: 37 gives "00037", 8191

@@ -40,7 +40,7 @@ namespace Zebra.Sdk.Comm.Internal
         /// </summary>
         public static async Task<DeviceInformation> GetRadioInfo()
         {
-            DeviceInformation dDeviceInformation = null;
+            DeviceInformation btRadioDeviceInfo = null;
 
             RadioAccessStatus status = await Radio.RequestAccessAsync();
             if (RadioAccessStatus.Allowed == status)
@@ -48,10 +48,10 @@ namespace Zebra.Sdk.Comm.Internal
                 DeviceInformationCollection radioDevInfoCol = FindAllRadios();
                 if (radioDevInfoCol != null && radioDevInfoCol.Count > 0)
                 {
-                    dDeviceInformation = GetBtRadioDeviceInfo(radioDevInfoCol);
+                    btRadioDeviceInfo = GetBtRadioDeviceInfo(radioDevInfoCol);
                 }
             }
-            return dDeviceInformation;
+            return btRadioDeviceInfo;
         }
 
         /// <summary>
@@ -135,7 +135,7 @@ namespace Zebra.Sdk.Comm.Internal
 
         private static DeviceInformation GetBtRadioDeviceInfo(DeviceInformationCollection radioDevInfoCol)
         {
-            DeviceInformation dDeviceInformation = null;
+            DeviceInformation btRadioDeviceInfo = null;
 
             foreach (DeviceInformation radioDevInfo in radioDevInfoCol)
             {
@@ -143,11 +143,11 @@ namespace Zebra.Sdk.Comm.Internal
                 // wins.
                 if (radioDevInfo.Id.ToLower().Contains("bluetooth"))
                 {
-                    dDeviceInformation = radioDevInfo;
+                    btRadioDeviceInfo = radioDevInfo;
                     break;
                 }
             }
-            return dDeviceInformation;
+            return btRadioDeviceInfo;
         }
 
         private static DeviceInformationCollection FindAllRadios()

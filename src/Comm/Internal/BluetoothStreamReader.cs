@@ -131,7 +131,7 @@ namespace Zebra.Sdk.Comm.Internal
                 {
                     try
                     {
-                        var result = await reader.LoadAsync((uint)BluetoothStreamReader.STREAM_BUFFER_SIZE).AsTask(cts.Token);
+                        await reader.LoadAsync((uint)BluetoothStreamReader.STREAM_BUFFER_SIZE).AsTask(cts.Token);
                         if (reader.UnconsumedBufferLength > 0)
                         {
                             byte[] tmpBufferArray = new byte[reader.UnconsumedBufferLength];

@@ -19,7 +19,7 @@ namespace Zebra.Sdk.Comm.Internal
         private static extern Boolean CloseHandle(IntPtr handle);
 
         [DllImport("irprops.cpl", SetLastError = true)]
-        private static extern Boolean BluetoothFindRadioClose(IntPtr radioFindHande);
+        private static extern Boolean BluetoothFindRadioClose(IntPtr radioFindHandle);
 
         [DllImport("irprops.cpl", SetLastError = true)]
         private static extern IntPtr BluetoothFindFirstRadio(ref BLUETOOTH_FIND_RADIO_PARAM findRadioParam, out IntPtr radioHandle);
